@@ -1,0 +1,9 @@
+namespace BellaTro.Ribbon.Highlighter
+{
+    interface ICalculator
+    {
+        void AddConditionalFormats();
+
+        void Calculate();
+    }
+}

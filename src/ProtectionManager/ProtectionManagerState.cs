@@ -1,0 +1,9 @@
+namespace BellaTro.Ribbon.ProtectionManager
+{
+    /// <summary>
+    /// Has no members and carries no state.
+    /// </summary>
+    internal class ProtectionManagerState
+    {
+    }
+}

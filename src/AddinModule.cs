@@ -153,8 +153,8 @@ namespace BellaTro.Ribbon
       this.AnalyzeNowButton.Enabled = true;
       this.HighlighterButton.Enabled = true;
       this.UnhideEverythingButton.Enabled = true;
-      // forceLogout clears the session without showing an error message.
-      this.UserManager.Logout(forceLogout: true, errorMessage: null);
+      // Logout keeps the stored credentials and shows no message.
+      this.UserManager.Logout(true, null);
       this.SessionManager.Activate(this.ExcelApp.ActiveWorkbook);
       this.UpdateRibbonStatus();
     }
@@ -302,6 +302,25 @@ namespace BellaTro.Ribbon
       MyLogger.Trace("AddinModule_AddinFinalize.Leave");
     }
 
+    private void AddinModule_AddinInitialize(object sender, EventArgs e)
+    {
+      LogManager.Configuration = new RalbevelLoggingConfiguration();
+      MyLogger.Trace("AddinModule_AddinInitialize");
+      // Runs on Excel's UI thread, so this is the dispatcher that marshals work back to it.
+      this.Dispatcher = Dispatcher.CurrentDispatcher;
+      this.UserManager = new UserManager();
+      this.LoadingIndication = new LoadingIndication();
+      this._browserManager = new BrowserManager();
+      this._workbookAnalyzer = new WorkbookAnalyzer();
+
+      this.ExcelApp.SheetActivate += ExcelApp_SheetActivate;
+      this.ExcelApp.WorkbookActivate += ExcelApp_WorkbookActivate;
+      this.ExcelApp.WorkbookBeforeClose += ExcelApp_WorkbookBeforeClose;
+      this.ExcelApp.WorkbookBeforeSave += ExcelApp_WorkbookBeforeSave;
+      this.ExcelApp.WorkbookNewSheet += ExcelApp_WorkbookNewSheet;
+      this.ExcelApp.WorkbookOpen += ExcelApp_WorkbookOpen;
+    }
+
     private void AddinModule_AddinStartupComplete(object sender, EventArgs e)
     {
       MyLogger.Trace("AddinModule_AddinStartupComplete");
@@ -318,7 +337,7 @@ namespace BellaTro.Ribbon
         }
       }
 
-      AddinUpdater.RunAddinUpdater(manualUpdate: false);
+      AddinUpdater.RunAddinUpdater(withNoUpdateAvailableMessage: false);
     }
 
     private void AddinModule_OnError(ADXErrorEventArgs e)

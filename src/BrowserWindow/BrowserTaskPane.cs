@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using AddinExpress.XL;
 using NLog;
-using BellaTro.Ribbon.Util;
 
 namespace BellaTro.Ribbon.BrowserWindow
 {

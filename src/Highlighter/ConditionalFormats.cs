@@ -7,6 +7,7 @@ namespace BellaTro.Ribbon.Highlighter
     using System.Runtime.InteropServices;
     using System.Windows.Forms;
     using Microsoft.Office.Interop.Excel;
+    using BellaTro.Ribbon.Core.Extensions;
     using NLog;
 
     /// <summary>

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.Linq;
-using ReferenceFinder;
+using static BellaTro.Ribbon.Highlighter.ReferenceFinder;
 
 namespace BellaTro.Ribbon.Highlighter
 {

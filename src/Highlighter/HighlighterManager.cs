@@ -1,4 +1,3 @@
-using AddinExpress.Extensions;
 using Microsoft.Office.Interop.Excel;
 using NLog;
 using BellaTro.Ribbon.Session;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Microsoft.Office.Interop.Excel;
+using BellaTro.Ribbon.Core.Utilities;
 using BellaTro.Ribbon.ExtensionMethods;
 using XLParser;
 

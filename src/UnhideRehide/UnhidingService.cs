@@ -3,15 +3,21 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Office.Interop.Excel;
 
-namespace BellaTro.Ribbon.ButtonFunctions
+namespace BellaTro.Ribbon.UnhideRehide
 {
     /// <summary>
     /// Records what was hidden in each workbook so it can be hidden again; a workbook counts as
     /// "unhidden" exactly while it has an entry.
     /// </summary>
-    internal class UnhidingService
+    internal class UnhidingService : IDisposable
     {
         private readonly Dictionary<Workbook, HiddenObjects> _hiddenObjects = new Dictionary<Workbook, HiddenObjects>();
+
+        /// <summary>Forgets what was recorded; the workbooks stay as they are.</summary>
+        public void Dispose()
+        {
+            _hiddenObjects.Clear();
+        }
 
         public bool IsInUnhiddenState(Workbook workbook)
         {

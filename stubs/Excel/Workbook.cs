@@ -1,0 +1,238 @@
+// Stand-in for Excel's Workbook, Sheets and Worksheet objects, each backed by ClosedXML.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using ClosedXML.Excel;
+
+namespace Microsoft.Office.Interop.Excel
+{
+    public interface _Workbook
+    {
+        Application Application { get; }
+    }
+
+    public interface _Worksheet
+    {
+        Range Cells { get; }
+        Range UsedRange { get; }
+    }
+
+    public class Workbook : _Workbook
+    {
+        private readonly Dictionary<IXLWorksheet, Worksheet> _sheets = new Dictionary<IXLWorksheet, Worksheet>();
+        private Worksheet _activeSheet;
+
+        internal Workbook(Application application, XLWorkbook xl, string fullName)
+        {
+            Application = application;
+            Xl = xl;
+            FullName = fullName;
+            Window = new Window(this);
+            Worksheets = new Sheets(this);
+            _activeSheet = Sheet(xl.Worksheets.FirstOrDefault(s => s.TabActive && s.Visibility == XLWorksheetVisibility.Visible)
+                                 ?? xl.Worksheets.First(s => s.Visibility == XLWorksheetVisibility.Visible));
+        }
+
+        internal XLWorkbook Xl { get; }
+        internal Window Window { get; }
+        public Application Application { get; }
+        public string FullName { get; private set; }
+        public string Name => Path.GetFileName(FullName);
+        public Sheets Worksheets { get; }
+        public Sheets Sheets => Worksheets;
+        public object ActiveSheet => _activeSheet;
+
+        public XlFileFormat FileFormat
+        {
+            get
+            {
+                switch (Path.GetExtension(FullName).ToLowerInvariant())
+                {
+                    case ".xlsm": return XlFileFormat.xlOpenXMLWorkbookMacroEnabled;
+                    case ".xltx": return XlFileFormat.xlOpenXMLTemplate;
+                    case ".xltm": return XlFileFormat.xlOpenXMLTemplateMacroEnabled;
+                    default: return XlFileFormat.xlOpenXMLWorkbook;
+                }
+            }
+        }
+
+        internal Worksheet Sheet(IXLWorksheet xl)
+        {
+            if (!_sheets.TryGetValue(xl, out var sheet))
+            {
+                _sheets[xl] = sheet = new Worksheet(this, xl);
+            }
+            return sheet;
+        }
+
+        public void Activate() => Application.Activate(this);
+
+        /// <summary>Raises WorkbookBeforeSave; unless a handler cancels, writes the .xlsx.</summary>
+        public void Save()
+        {
+            if (Application.OnBeforeSave(this))
+            {
+                Xl.SaveAs(FullName);
+            }
+        }
+
+        public void SaveCopyAs(object Filename)
+        {
+            Xl.SaveAs((string)Filename);
+        }
+
+        /// <summary>Raises WorkbookBeforeClose; unless a handler cancels, closes the workbook.</summary>
+        public bool Close()
+        {
+            if (!Application.OnBeforeClose(this)) return false;
+            Application.Workbooks.Remove(this);
+            return true;
+        }
+
+        internal void SetActiveSheet(Worksheet sheet)
+        {
+            if (_activeSheet == sheet) return;
+            _activeSheet = sheet;
+            sheet.Xl.SetTabActive();
+            if (Application.ActiveWorkbook == this)
+            {
+                Application.OnSheetActivate(sheet);
+            }
+        }
+    }
+
+    public class Sheets : IEnumerable
+    {
+        private readonly Workbook _workbook;
+
+        internal Sheets(Workbook workbook)
+        {
+            _workbook = workbook;
+        }
+
+        public int Count => _workbook.Xl.Worksheets.Count;
+
+        /// <summary>By name or by 1-based position.</summary>
+        public object this[object Index] =>
+            _workbook.Sheet(Index is int i ? _workbook.Xl.Worksheet(i)
+                : _workbook.Xl.Worksheets.TryGetWorksheet((string)Index, out var ws) ? ws
+                : throw new COMException("Subscript out of range"));
+
+        /// <summary>Adds a sheet after the active one, makes it active and raises WorkbookNewSheet.</summary>
+        public Worksheet Add()
+        {
+            int n = Count + 1;
+            while (_workbook.Xl.Worksheets.Contains("Sheet" + n)) n++;
+            var sheet = _workbook.Sheet(_workbook.Xl.Worksheets.Add("Sheet" + n));
+            _workbook.Application.OnNewSheet(_workbook, sheet);
+            sheet.Activate();
+            return sheet;
+        }
+
+        public IEnumerator GetEnumerator() => _workbook.Xl.Worksheets.Select(_workbook.Sheet).ToList().GetEnumerator();
+    }
+
+    public class Worksheet : _Worksheet
+    {
+        internal Worksheet(Workbook workbook, IXLWorksheet xl)
+        {
+            Parent = workbook;
+            Xl = xl;
+            Range = new Indexer<Range>(args => args.Length > 1 && args[1] != null && !(args[1] is Missing)
+                ? new Range(this, new List<Area> { Area.Bounding(((Range)args[0]).Areas[0], ((Range)args[1]).Areas[0]) })
+                : args[0] is Range r ? r : new Range(this, Area.Parse((string)args[0], Name)));
+            Conditions.AddRange(xl.ConditionalFormats.Select(c => new FormatCondition(this, c)));
+        }
+
+        internal IXLWorksheet Xl { get; }
+        internal XlColorIndex GridlineColorIndex { get; set; } = XlColorIndex.xlColorIndexAutomatic;
+        internal List<FormatCondition> Conditions { get; } = new List<FormatCondition>();
+        internal Workbook Workbook => Parent;
+
+        public Workbook Parent { get; }
+        public Application Application => Parent.Application;
+        public string Name => Xl.Name;
+        public Range Cells => new Range(this, new List<Area> { Area.Sheet });
+        public Indexer<Range> Range { get; }
+        public bool ProtectContents => Xl.Protection.IsProtected;
+
+        /// <summary>The cells from the first to the last one holding a value, formula or format.</summary>
+        public Range UsedRange
+        {
+            get
+            {
+                var used = Xl.RangeUsed(XLCellsUsedOptions.All);
+                return used == null
+                    ? Range["A1"]
+                    : new Range(this, new List<Area> { new Area(used.FirstRow().RowNumber(), used.FirstColumn().ColumnNumber(), used.LastRow().RowNumber(), used.LastColumn().ColumnNumber()) });
+            }
+        }
+
+        public XlSheetVisibility Visible
+        {
+            get => Xl.Visibility == XLWorksheetVisibility.Visible ? XlSheetVisibility.xlSheetVisible
+                : Xl.Visibility == XLWorksheetVisibility.Hidden ? XlSheetVisibility.xlSheetHidden
+                : XlSheetVisibility.xlSheetVeryHidden;
+            set
+            {
+                if (value != XlSheetVisibility.xlSheetVisible &&
+                    Workbook.Xl.Worksheets.Count(s => s.Visibility == XLWorksheetVisibility.Visible && s != Xl) == 0)
+                {
+                    throw new COMException("Unable to set the Visible property of the Worksheet class");
+                }
+                Xl.Visibility = value == XlSheetVisibility.xlSheetVisible ? XLWorksheetVisibility.Visible
+                    : value == XlSheetVisibility.xlSheetHidden ? XLWorksheetVisibility.Hidden
+                    : XLWorksheetVisibility.VeryHidden;
+                if (value != XlSheetVisibility.xlSheetVisible && Workbook.ActiveSheet == this)
+                {
+                    Workbook.Worksheets.Cast<Worksheet>().First(s => s.Visible == XlSheetVisibility.xlSheetVisible).Activate();
+                }
+                Application.MainWindow.RefreshView();
+            }
+        }
+
+        /// <summary>Makes this the active sheet; raises SheetActivate when it changes. Hidden sheets refuse.</summary>
+        public void Activate()
+        {
+            if (Visible != XlSheetVisibility.xlSheetVisible)
+            {
+                throw new COMException("Activate method of Worksheet class failed");
+            }
+            Workbook.SetActiveSheet(this);
+        }
+
+        public void Protect(object Password = null)
+        {
+            if (Xl.Protection.IsProtected) return;
+            var password = Password as string;
+            if (string.IsNullOrEmpty(password)) Xl.Protect(); else Xl.Protect(password);
+        }
+
+        /// <summary>
+        /// A wrong password throws, as Excel does. Without a password, a password-protected sheet asks
+        /// for it the way Excel does; cancelling that throws too.
+        /// </summary>
+        public void Unprotect(object Password = null)
+        {
+            if (!Xl.Protection.IsProtected) return;
+            if (!Xl.Protection.IsPasswordProtected)
+            {
+                Xl.Unprotect();
+                return;
+            }
+            var password = Password as string ?? Application.MainWindow.AskPassword("Unprotect Sheet", "Password:");
+            try
+            {
+                Xl.Unprotect(password ?? throw new COMException("The password you supplied is not correct."));
+            }
+            catch (ArgumentException)
+            {
+                throw new COMException("The password you supplied is not correct. Verify that the CAPS LOCK key is off and be sure to use the correct capitalization.");
+            }
+        }
+    }
+}

@@ -22,6 +22,7 @@ namespace BellaTro.Host
         /// <summary>Excel with the add-in loaded and the workbooks open; the caller runs the window.</summary>
         public static Excel.Application Start(params string[] workbooks)
         {
+            ShellExecute.Install();
             var excel = new Excel.Application();
             ADXAddinModule.Connect(typeof(AddinModule), excel);
             foreach (var path in workbooks)

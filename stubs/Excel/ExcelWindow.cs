@@ -160,16 +160,16 @@ namespace Microsoft.Office.Interop.Excel
             }
             _selecting = true;
             _shown = sheet;
-            var used = sheet?.Xl.RangeUsed(XLCellsUsedOptions.All);
+            var used = sheet?.UsedRange.Areas[0];
             _grid.RowCount = 0;
-            _grid.ColumnCount = sheet == null ? 0 : Math.Max(26, (used?.LastColumn().ColumnNumber() ?? 0) + 5);
+            _grid.ColumnCount = sheet == null ? 0 : Math.Max(26, (used?.C2 ?? 0) + 5);
             for (int c = 0; c < _grid.ColumnCount; c++)
             {
                 _grid.Columns[c].HeaderText = XLHelper.GetColumnLetterFromNumber(c + 1);
                 _grid.Columns[c].SortMode = DataGridViewColumnSortMode.NotSortable;
                 _grid.Columns[c].Visible = !sheet.Xl.Column(c + 1).IsHidden;
             }
-            _grid.RowCount = sheet == null ? 0 : Math.Max(60, (used?.LastRow().RowNumber() ?? 0) + 30);
+            _grid.RowCount = sheet == null ? 0 : Math.Max(60, (used?.R2 ?? 0) + 30);
             for (int r = 0; r < _grid.RowCount; r++)
             {
                 _grid.Rows[r].HeaderCell.Value = (r + 1).ToString();

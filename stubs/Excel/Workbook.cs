@@ -160,15 +160,15 @@ namespace Microsoft.Office.Interop.Excel
         public Indexer<Range> Range { get; }
         public bool ProtectContents => Xl.Protection.IsProtected;
 
-        /// <summary>The cells from the first to the last one holding a value, formula or format.</summary>
+        /// <summary>The cells from the first to the last one holding a value, formula or cell format.</summary>
         public Range UsedRange
         {
             get
             {
-                var used = Xl.RangeUsed(XLCellsUsedOptions.All);
+                var used = Xl.RangeUsed(XLCellsUsedOptions.AllContents | XLCellsUsedOptions.NormalFormats)?.RangeAddress;
                 return used == null
                     ? Range["A1"]
-                    : new Range(this, new List<Area> { new Area(used.FirstRow().RowNumber(), used.FirstColumn().ColumnNumber(), used.LastRow().RowNumber(), used.LastColumn().ColumnNumber()) });
+                    : new Range(this, new List<Area> { new Area(used.FirstAddress.RowNumber, used.FirstAddress.ColumnNumber, used.LastAddress.RowNumber, used.LastAddress.ColumnNumber) });
             }
         }
 
@@ -229,7 +229,7 @@ namespace Microsoft.Office.Interop.Excel
             {
                 Xl.Unprotect(password ?? throw new COMException("The password you supplied is not correct."));
             }
-            catch (ArgumentException)
+            catch (Exception e) when (!(e is COMException))
             {
                 throw new COMException("The password you supplied is not correct. Verify that the CAPS LOCK key is off and be sure to use the correct capitalization.");
             }

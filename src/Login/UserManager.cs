@@ -177,10 +177,12 @@ namespace BellaTro.Ribbon.Login
             // last input still filled in.
             var loginForm = new LoginForm();
 
-            // Loops until a login succeeds or the dialog closes without OK.
+            // Loops until a login succeeds or the dialog closes without OK. After the first
+            // request the loop runs off the UI thread, so the dialog goes through the dispatcher.
             while (!UserIsLoggedIn)
             {
-                DialogResult result = loginForm.ShowDialog(AddinModule.CurrentInstance.Win32WindowInstance);
+                DialogResult result = AddinModule.CurrentInstance.Dispatcher.Invoke(
+                    () => loginForm.ShowDialog(AddinModule.CurrentInstance.Win32WindowInstance));
 
                 if (result != DialogResult.OK)
                 {

@@ -185,7 +185,9 @@ namespace Microsoft.Office.Interop.Excel
             var cell = _shown.Xl.Cell(row, column);
             try
             {
-                return cell.GetFormattedString();
+                return cell.HasFormula ? Convert.ToString(cell.Value)
+                    : cell.DataType == XLDataType.DateTime ? cell.GetDateTime().ToShortDateString()
+                    : cell.GetFormattedString();
             }
             catch (Exception)
             {

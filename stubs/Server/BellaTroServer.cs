@@ -17,14 +17,14 @@ namespace BellaTro.Server
 {
     public class BellaTroServer : IDisposable
     {
-        private readonly Accounts _accounts;
+        public Accounts Accounts { get; }
         private readonly HttpListener _listener = new HttpListener();
         private readonly ConcurrentDictionary<string, UploadedWorkbook> _workbooks = new ConcurrentDictionary<string, UploadedWorkbook>();
         private readonly string _folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "bellatro-server-" + Guid.NewGuid().ToString("N"))).FullName;
 
         public BellaTroServer(Accounts accounts, int port)
         {
-            _accounts = accounts;
+            Accounts = accounts;
             Url = $"http://127.0.0.1:{port}/";
             _listener.Prefixes.Add(Url);
         }
@@ -66,7 +66,7 @@ namespace BellaTro.Server
                 else if (path == "/" && request.HttpMethod == "GET") Send(response, 200, "text/html; charset=utf-8", Encoding.UTF8.GetBytes(Dashboard()));
                 else if (path == "/token" && request.HttpMethod == "POST") SignIn(request, response);
                 else if (!path.StartsWith("/api/")) Send(response, 404, "text/plain", Encoding.UTF8.GetBytes("Not found"));
-                else if (!_accounts.IsValid(Bearer(request))) Send(response, 401, "text/plain", Encoding.UTF8.GetBytes("Unauthorized"));
+                else if (!Accounts.IsValid(Bearer(request))) Send(response, 401, "text/plain", Encoding.UTF8.GetBytes("Unauthorized"));
                 else if (path == "/api/workbooks" && request.HttpMethod == "POST") Upload(request, response);
                 else if ((m = Regex.Match(path, @"^/api/workbooks/([^/]+)/(status|pdf|export)/?$")).Success && _workbooks.TryGetValue(m.Groups[1].Value, out var workbook))
                 {
@@ -96,10 +96,10 @@ namespace BellaTro.Server
             string body;
             using (var reader = new StreamReader(request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
             var form = HttpUtility.ParseQueryString(body);
-            var token = _accounts.SignIn(form["username"], form["password"]);
+            var token = Accounts.SignIn(form["username"], form["password"]);
             var answer = token == null
                 ? (object)new { error = "invalid_grant", error_description = "The user name or password is incorrect." }
-                : new { access_token = token, token_type = "bearer", expires_in = _accounts.TokenLifetime };
+                : new { access_token = token, token_type = "bearer", expires_in = Accounts.TokenLifetime };
             Send(response, token == null ? 400 : 200, "application/json", Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(answer)));
         }
 

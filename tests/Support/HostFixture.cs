@@ -4,6 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using BellaTro.Ribbon.Login;
+using BellaTro.Ribbon.Settings;
+using BellaTro.Server;
 using ClosedXML.Excel;
 using Xunit;
 using Excel = Microsoft.Office.Interop.Excel;
@@ -44,6 +47,58 @@ namespace BellaTro.Ribbon.Tests.Support
             _ui.IsBackground = true;
             _ui.Start();
             started.Wait();
+            Server = new BellaTroServer(new Accounts(new Dictionary<string, string> { { User, Password } }), FreePort())
+            {
+                StepTime = TimeSpan.FromMilliseconds(200)
+            };
+            Server.Start();
+        }
+
+        public const string User = "ann@example.com", Password = "s3cret";
+
+        /// <summary>The server stand-in, on a free port of 127.0.0.1.</summary>
+        public BellaTroServer Server { get; }
+
+        public static int FreePort()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>Points the add-in at a server, logged out and without stored credentials.</summary>
+        public void UseServer(string url)
+        {
+            using (var settings = new RibbonRegistrySettings()) settings.SaveCustomServer(url);
+            Module.UserManager.Logout(false, url);
+        }
+
+        /// <summary>What a successful login leaves behind: the credentials stored for the server.</summary>
+        public void StoreCredentials(string user, string password)
+        {
+            using (var storage = new CredentialsStorage()) storage.SaveCredentials(new UserCredentials { Username = user, Password = password });
+        }
+
+        public T Find<T>(Form form, string name) where T : Control => Ui(() => (T)form.Controls.Find(name, true).Single());
+
+        public void Type(Form form, string name, string text) => Ui(() => Find<Control>(form, name).Text = text);
+
+        /// <summary>Clicks a button or link of a dialog without waiting for what the click opens.</summary>
+        public void Press(Form form, string name) => Excel.MainWindow.BeginInvoke((Action)(() =>
+        {
+            var control = form.Controls.Find(name, true).Single();
+            if (control is Button button) button.PerformClick();
+            else control.GetType().GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty });
+        }));
+
+        /// <summary>Waits for a message box whose text starts with the given words and returns the text.</summary>
+        public string WaitForMessage(string title, string startsWith)
+        {
+            Form box = null;
+            WaitUntil(() => (box = Forms().FirstOrDefault(f => f.Text == title && f.GetType().Name == "MessageBoxForm" && MessageOf(f).StartsWith(startsWith))) != null, 20, "the message " + startsWith);
+            return MessageOf(box);
         }
 
         public string Home { get; }
@@ -131,6 +186,7 @@ namespace BellaTro.Ribbon.Tests.Support
 
         public void Dispose()
         {
+            Server.Dispose();
             Ui(() => Excel.MainWindow.Close());
             try { Directory.Delete(Home, true); } catch (IOException) { }
         }

@@ -31,20 +31,29 @@ namespace DotNetBrowser.WinForms
             _browser.Loaded += OnLoaded;
         }
 
+        private Tuple<string, string> _loaded;
+
+        /// <summary>Shows what the browser loaded, also while the view is not on screen yet.</summary>
         private void OnLoaded(string url, string text)
         {
-            if (!IsHandleCreated || IsDisposed) return;
-            BeginInvoke((Action)(() =>
+            _loaded = Tuple.Create(url, text);
+            if (IsDisposed) return;
+            if (IsHandleCreated) BeginInvoke((Action)ShowLoaded); else ShowLoaded();
+        }
+
+        private void ShowLoaded()
+        {
+            if (_loaded == null) return;
+            var url = _loaded.Item1;
+            var text = _loaded.Item2;
+            _address.Text = url;
+            _page.Text = url + "\r\n" + text;
+            _links.Items.Clear();
+            foreach (Match m in Regex.Matches(text, @"href\s*=\s*[""']([^""']+)[""']", RegexOptions.IgnoreCase))
             {
-                _address.Text = url;
-                _page.Text = url + "\r\n" + text;
-                _links.Items.Clear();
-                foreach (Match m in Regex.Matches(text, @"href\s*=\s*[""']([^""']+)[""']", RegexOptions.IgnoreCase))
-                {
-                    var link = System.Net.WebUtility.HtmlDecode(m.Groups[1].Value);
-                    _links.Items.Add(link.Contains("://") ? link : new Uri(new Uri(url), link).ToString());
-                }
-            }));
+                var link = System.Net.WebUtility.HtmlDecode(m.Groups[1].Value);
+                _links.Items.Add(link.Contains("://") ? link : new Uri(new Uri(url), link).ToString());
+            }
         }
 
         protected override void Dispose(bool disposing)

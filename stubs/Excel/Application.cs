@@ -133,7 +133,8 @@ namespace Microsoft.Office.Interop.Excel
 
         public Workbook Open(string Filename)
         {
-            var workbook = new Workbook(_application, new XLWorkbook(Filename), System.IO.Path.GetFullPath(Filename));
+            // Read through a stream: like Excel, the stand-in opens a workbook whatever its file name says.
+            var workbook = new Workbook(_application, new XLWorkbook(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(Filename))), System.IO.Path.GetFullPath(Filename));
             _workbooks.Add(workbook);
             _application.OnWorkbookOpen(workbook);
             _application.Activate(workbook);

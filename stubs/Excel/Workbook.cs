@@ -52,6 +52,8 @@ namespace Microsoft.Office.Interop.Excel
             {
                 switch (Path.GetExtension(FullName).ToLowerInvariant())
                 {
+                    case ".xls": return XlFileFormat.xlExcel8;
+                    case ".xlsb": return XlFileFormat.xlExcel12;
                     case ".xlsm": return XlFileFormat.xlOpenXMLWorkbookMacroEnabled;
                     case ".xltx": return XlFileFormat.xlOpenXMLTemplate;
                     case ".xltm": return XlFileFormat.xlOpenXMLTemplateMacroEnabled;
@@ -76,13 +78,14 @@ namespace Microsoft.Office.Interop.Excel
         {
             if (Application.OnBeforeSave(this))
             {
-                Xl.SaveAs(FullName);
+                SaveCopyAs(FullName);
             }
         }
 
+        /// <summary>Writes the workbook as .xlsx content, whatever the file name says.</summary>
         public void SaveCopyAs(object Filename)
         {
-            Xl.SaveAs((string)Filename);
+            using (var file = File.Create((string)Filename)) Xl.SaveAs(file);
         }
 
         /// <summary>Raises WorkbookBeforeClose; unless a handler cancels, closes the workbook.</summary>

@@ -31,6 +31,9 @@ namespace BellaTro.Server
 
         public string Url { get; }
 
+        /// <summary>An uploaded workbook by its id; null when there is none.</summary>
+        public UploadedWorkbook Workbook(string id) => _workbooks.TryGetValue(id, out var workbook) ? workbook : null;
+
         /// <summary>How long an upload stays Queued, then Processing, before its result.</summary>
         public TimeSpan StepTime { get; set; } = TimeSpan.FromSeconds(1);
 
@@ -120,11 +123,11 @@ namespace BellaTro.Server
             Send(response, 200, "application/json", Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { id })));
         }
 
-        /// <summary>A bare integer while the analysis runs; the final status as a JSON object.</summary>
+        /// <summary>Analyzed as a bare integer; any other status as a JSON object, with the reason of a failure.</summary>
         private static void Status(UploadedWorkbook workbook, HttpListenerResponse response)
         {
             var status = workbook.Status;
-            var body = status == 5 || status == 6
+            var body = status == 1
                 ? status.ToString()
                 : JsonConvert.SerializeObject(new { Status = status, AnalysisFailedReason = workbook.FailedReason });
             Send(response, 200, "application/json", Encoding.UTF8.GetBytes(body));

@@ -127,7 +127,7 @@ namespace BellaTro.Ribbon.Tests.Support
             using (var workbook = new XLWorkbook())
             {
                 build(workbook);
-                workbook.SaveAs(path);
+                using (var file = File.Create(path)) workbook.SaveAs(file);
             }
             return Ui(() => Excel.Workbooks.Open(path));
         }

@@ -81,12 +81,11 @@ namespace AddinExpress.MSO
             module.Run(() => module.AddinInitialize?.Invoke(module, EventArgs.Empty));
             RibbonView.Render(module, module.Window.RibbonArea);
             var shortcuts = module.GetContainer().Components.OfType<ADXKeyboardShortcut>().ToList();
-            module.Window.KeyDown += (s, e) =>
+            module.Window.ShortcutKey += keys =>
             {
-                var shortcut = module.HandleShortcuts ? shortcuts.FirstOrDefault(k => k.Keys == e.KeyData) : null;
-                if (shortcut == null) return;
-                e.Handled = true;
-                module.Run(shortcut.Raise);
+                var shortcut = module.HandleShortcuts ? shortcuts.FirstOrDefault(k => k.Keys == keys) : null;
+                if (shortcut != null) module.Run(shortcut.Raise);
+                return shortcut != null;
             };
             module.Window.FormClosed += (s, e) => module.Run(() => module.AddinFinalize?.Invoke(module, EventArgs.Empty));
             module.Run(() => module.AddinStartupComplete?.Invoke(module, EventArgs.Empty));

@@ -24,8 +24,7 @@ namespace Microsoft.Office.Interop.Excel
         {
             _application = application;
             Text = "Excel";
-            Size = new Size(1360, 900);
-            KeyPreview = true;
+            Size = new Size(1360, 1000);
 
             _grid.Dock = DockStyle.Fill;
             _grid.VirtualMode = true;
@@ -69,6 +68,12 @@ namespace Microsoft.Office.Interop.Excel
             CreateHandle();
         }
 
+        /// <summary>A key combination pressed anywhere in the window; a handler returns true when it used it.</summary>
+        public event Func<Keys, bool> ShortcutKey;
+
+        protected override bool ProcessCmdKey(ref Message msg, Keys keyData) =>
+            ShortcutKey?.Invoke(keyData) == true || base.ProcessCmdKey(ref msg, keyData);
+
         /// <summary>Where Add-in Express puts the ribbon tabs.</summary>
         public Panel RibbonArea { get; } = new Panel { Dock = DockStyle.Top, Height = 150 };
 
@@ -80,7 +85,8 @@ namespace Microsoft.Office.Interop.Excel
             pane.WindowState = FormWindowState.Normal;
             pane.Visible = false;
             pane.Dock = side;
-            if (side == DockStyle.Right) pane.Width = 460; else pane.Height = 280;
+            pane.AutoScroll = true;
+            if (side == DockStyle.Right) pane.Width = 460;
             _body.Controls.Add(pane);
             _grid.BringToFront();
         }
@@ -122,13 +128,21 @@ namespace Microsoft.Office.Interop.Excel
         {
             RefreshNow();
             _selecting = true;
-            _grid.ClearSelection();
-            foreach (var a in range.Areas)
-                for (int r = a.R1; r <= Math.Min(a.R2, _grid.RowCount); r++)
-                    for (int c = a.C1; c <= Math.Min(a.C2, _grid.ColumnCount); c++)
-                        _grid[c - 1, r - 1].Selected = true;
-            if (range.Row <= _grid.RowCount && range.Column <= _grid.ColumnCount && _grid.Rows[range.Row - 1].Visible && _grid.Columns[range.Column - 1].Visible)
-                _grid.CurrentCell = _grid[range.Column - 1, range.Row - 1];
+            try
+            {
+                _grid.ClearSelection();
+                foreach (var a in range.Areas)
+                    for (int r = a.R1; r <= Math.Min(a.R2, _grid.RowCount); r++)
+                        for (int c = a.C1; c <= Math.Min(a.C2, _grid.ColumnCount); c++)
+                            _grid[c - 1, r - 1].Selected = true;
+                if (range.Row <= _grid.RowCount && range.Column <= _grid.ColumnCount && _grid.Rows[range.Row - 1].Visible && _grid.Columns[range.Column - 1].Visible)
+                    _grid.CurrentCell = _grid[range.Column - 1, range.Row - 1];
+            }
+            catch (ArgumentOutOfRangeException)
+            {
+                // Mono's grid can refuse a current cell just after its rows were rebuilt; the
+                // selection itself is already Application.Selection.
+            }
             _selecting = false;
         });
 
@@ -161,6 +175,7 @@ namespace Microsoft.Office.Interop.Excel
             _selecting = true;
             _shown = sheet;
             var used = sheet?.UsedRange.Areas[0];
+            _grid.CurrentCell = null;
             _grid.RowCount = 0;
             _grid.ColumnCount = sheet == null ? 0 : Math.Max(26, (used?.C2 ?? 0) + 5);
             for (int c = 0; c < _grid.ColumnCount; c++)

@@ -85,7 +85,10 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>Writes the workbook as .xlsx content, whatever the file name says.</summary>
         public void SaveCopyAs(object Filename)
         {
-            using (var file = File.Create((string)Filename)) Xl.SaveAs(file);
+            // ClosedXML reads the stream of the last save again on the next one, so it stays open.
+            var content = new MemoryStream();
+            Xl.SaveAs(content);
+            File.WriteAllBytes((string)Filename, content.ToArray());
         }
 
         /// <summary>Raises WorkbookBeforeClose; unless a handler cancels, closes the workbook.</summary>

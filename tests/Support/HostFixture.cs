@@ -120,6 +120,9 @@ namespace BellaTro.Ribbon.Tests.Support
 
         public void Ui(Action action) => Excel.MainWindow.Invoke(action);
 
+        /// <summary>Runs on the UI thread without waiting, for an action that opens a dialog.</summary>
+        public void Later(Action action) => Excel.MainWindow.BeginInvoke(action);
+
         /// <summary>Writes an .xlsx made by the test and opens it in Excel as a user would.</summary>
         public Excel.Workbook Open(string name, Action<XLWorkbook> build)
         {
@@ -151,6 +154,13 @@ namespace BellaTro.Ribbon.Tests.Support
         public bool Enabled(string id) => Ui(() => Ribbon(id).Enabled);
 
         public bool Shown(string id) => Ui(() => Ribbon(id).Visible);
+
+        public int Image(string id) => Ui(() => ((Button)Ribbon(id)).ImageIndex);
+
+        /// <summary>Presses a key combination in Excel's window.</summary>
+        public void PressKeys(Keys keys) => Excel.MainWindow.BeginInvoke((Action)(() =>
+            typeof(Form).GetMethod("ProcessCmdKey", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(Excel.MainWindow, new object[] { new Message(), keys })));
 
         public List<Form> Forms() => Ui(() => Application.OpenForms.Cast<Form>().ToList());
 

@@ -189,11 +189,26 @@ namespace Microsoft.Office.Interop.Excel
 
     public class WorksheetFunction
     {
-        public bool IsNumber(object Arg1) => Cell(Arg1)?.DataType == XLDataType.Number || Cell(Arg1)?.DataType == XLDataType.DateTime;
+        /// <summary>Whether the cell's value, or its formula's result, is a number (dates are numbers).</summary>
+        public bool IsNumber(object Arg1) => Value(Arg1) is double || Value(Arg1) is DateTime || Value(Arg1) is TimeSpan;
 
-        public bool IsNonText(object Arg1) => Cell(Arg1) == null || Cell(Arg1).IsEmpty() || Cell(Arg1).DataType != XLDataType.Text;
+        /// <summary>Whether the cell's value, or its formula's result, is anything but text.</summary>
+        public bool IsNonText(object Arg1) => !(Value(Arg1) is string text) || text.Length == 0;
 
-        private static IXLCell Cell(object arg) => arg is Range r ? r.Worksheet.Xl.Cell(r.Row, r.Column) : null;
+        private static object Value(object arg)
+        {
+            if (!(arg is Range r)) return null;
+            var cell = r.Worksheet.Xl.Cell(r.Row, r.Column);
+            try
+            {
+                return cell.Value;
+            }
+            catch (Exception)
+            {
+                // A formula ClosedXML cannot calculate gives an error value, which is not text.
+                return null;
+            }
+        }
     }
 
     public class Dialogs

@@ -204,6 +204,40 @@ namespace BellaTro.Ribbon.Tests
         }
 
         [Fact]
+        public void LeavingASheetRemovesItsFormatsAndComingBackRestoresThem()
+        {
+            var formula = HighlighterConfigData.Conditions["Formulas Default"].TrimStart('=');
+            SwitchOn(pane => Tick(pane, "FormulasCheckBox"));
+
+            _host.Ui(() => ((Excel.Worksheet)_workbook.Worksheets["Other"]).Activate());
+            WaitForHighlighter();
+            Assert.DoesNotContain(Saved(), f => f.Values[1].Value == formula);
+
+            _host.Ui(() => ((Excel.Worksheet)_workbook.Worksheets["Calc"]).Activate());
+            WaitForHighlighter();
+            Assert.Contains(Saved(), f => f.Values[1].Value == formula);
+            Off();
+        }
+
+        [Fact]
+        public void AProtectedSheetIsUnprotectedWhenTheUserAgrees()
+        {
+            var sheet = _host.Ui(() => (Excel.Worksheet)_workbook.ActiveSheet);
+            _host.Ui(() => sheet.Protect());
+            _host.Click(Ids.Highlighter);
+            var pane = Pane();
+
+            _host.Later(() => _host.Find<CheckBox>(pane, "IsEnabledCheckBox").Checked = true);
+            _host.WaitForMessage("Sheet is protected", "To enabled or disable the highlighter");
+            _host.Answer("Sheet is protected", DialogResult.Yes);
+            WaitForHighlighter();
+
+            Assert.False(_host.Ui(() => sheet.ProtectContents));
+            Assert.Contains(Saved(), f => f.Values[1].Value == HighlighterConfigData.Conditions["Formulas Default"].TrimStart('='));
+            Off();
+        }
+
+        [Fact]
         public void ReferenceFinderFindsWhatOperatorsFunctionGroupsAndNestedCallsReferTo()
         {
             _host.Ui(() =>

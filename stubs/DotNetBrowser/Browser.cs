@@ -19,12 +19,11 @@ namespace DotNetBrowser
 
     public class BrowserContextParams
     {
+        /// <summary>The stand-in keeps nothing on disk, so the data folder is not used.</summary>
         public BrowserContextParams(string dataDir)
         {
-            DataDir = dataDir;
         }
 
-        public string DataDir { get; }
         public StorageType StorageType { get; set; } = StorageType.DISK;
     }
 
@@ -32,10 +31,8 @@ namespace DotNetBrowser
     {
         public BrowserContext(BrowserContextParams parameters)
         {
-            Params = parameters;
         }
 
-        public BrowserContextParams Params { get; }
         public ProtocolService ProtocolService { get; } = new ProtocolService();
     }
 
@@ -75,12 +72,7 @@ namespace DotNetBrowser
     {
         internal CertificateErrorParams(string url, SslPolicyErrors errors)
         {
-            Url = url;
-            Errors = errors;
         }
-
-        public string Url { get; }
-        public SslPolicyErrors Errors { get; }
     }
 
     public class DefaultLoadHandler
@@ -103,7 +95,6 @@ namespace DotNetBrowser
 
         public BrowserContext Context { get; }
         public DefaultLoadHandler LoadHandler { get; set; } = new DefaultLoadHandler();
-        public string URL { get; private set; }
 
         public void Stop()
         {
@@ -114,7 +105,6 @@ namespace DotNetBrowser
         /// <summary>Starts loading in the background, as Chromium does; Loaded reports the result.</summary>
         public void LoadURL(string url)
         {
-            URL = url;
             var token = _loading.Token;
             Task.Run(async () =>
             {
@@ -186,11 +176,9 @@ namespace DotNetBrowser.Protocols
         {
             Data = data;
             StatusCode = statusCode;
-            Headers = headers ?? new Dictionary<string, string>();
         }
 
         public byte[] Data { get; }
         public HttpStatusCode StatusCode { get; }
-        public IDictionary<string, string> Headers { get; }
     }
 }

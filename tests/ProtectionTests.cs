@@ -82,7 +82,7 @@ namespace BellaTro.Ribbon.Tests
             _host.Later(() => _host.Find<CheckBox>(pane, "highlightUnlockedCells").Checked = true);
             Assert.StartsWith("Unlocked cells cannot be highlighted", _host.WaitForMessage("", "Unlocked"));
             _host.Answer("");
-            Assert.False(_host.Ui(() => _host.Find<CheckBox>(pane, "highlightUnlockedCells").Checked));
+            _host.WaitUntil(() => !_host.Ui(() => _host.Find<CheckBox>(pane, "highlightUnlockedCells").Checked), 20, "the box to be cleared");
             _host.Click(Ids.ProtectionManager);
         }
 

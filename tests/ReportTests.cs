@@ -29,7 +29,7 @@ namespace BellaTro.Ribbon.Tests
             _host.UseServer(_host.Server.Url);
             _host.StoreCredentials(HostFixture.User, HostFixture.Password);
             _host.Module.UserManager.GetTokenAsync().Wait();
-            using (var settings = new RibbonRegistrySettings()) settings.SuppressWarningForm = false;
+            _host.Ui(() => { using (var settings = new RibbonRegistrySettings()) settings.SuppressWarningForm = false; });
             _host.Open("Quarterly.xlsx", wb =>
             {
                 var sheet = wb.AddWorksheet("Sales");
@@ -132,7 +132,7 @@ namespace BellaTro.Ribbon.Tests
             _host.ClickLater(Ids.RisksInExcelCopy);
 
             WaitForDownload(2);
-            using (var settings = new RibbonRegistrySettings()) Assert.True(settings.SuppressWarningForm);
+            Assert.True(_host.Ui(() => { using (var settings = new RibbonRegistrySettings()) return settings.SuppressWarningForm; }));
         }
 
         [Fact]
@@ -142,14 +142,14 @@ namespace BellaTro.Ribbon.Tests
             using (var other = new Server.BellaTroServer(_host.Server.Accounts, HostFixture.FreePort()))
             {
                 other.Start();
-                using (var settings = new RibbonRegistrySettings()) settings.SaveCustomServer(other.Url);
+                _host.Ui(() => { using (var settings = new RibbonRegistrySettings()) settings.SaveCustomServer(other.Url); });
 
                 _host.ClickLater(Ids.FullReport);
                 Assert.StartsWith("Something went wrong and the PDF could not be created.", _host.WaitForMessage("", "Something"));
                 _host.Answer("");
                 _host.WaitUntil(() => _host.Caption(Ids.FullReport) == "Full Report", 20, "the button to come back");
 
-                using (var settings = new RibbonRegistrySettings()) settings.SuppressWarningForm = true;
+                _host.Ui(() => { using (var settings = new RibbonRegistrySettings()) settings.SuppressWarningForm = true; });
                 _host.ClickLater(Ids.RisksInExcelCopy);
                 Assert.Equal("Unexpected response from the server. Please try again.", _host.WaitForMessage("", "Unexpected"));
                 _host.Answer("");

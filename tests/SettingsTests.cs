@@ -19,10 +19,16 @@ namespace BellaTro.Ribbon.Tests
             _host.UseServer(_host.Server.Url);
         }
 
-        private static string SavedServer()
+        // Read on the UI thread: Mono's registry loses a write when another thread closes the same key meanwhile.
+        private string SavedServer() => _host.Ui(() =>
         {
             using (var settings = new RibbonRegistrySettings()) return settings.GetServer();
-        }
+        });
+
+        private bool AutoUpdateSaved() => _host.Ui(() =>
+        {
+            using (var registry = new RibbonRegistrySettings()) return registry.AutomaticallyCheckForUpdates;
+        });
 
         [Fact]
         public void AnInvalidAddressKeepsTheDialogOpenAndAValidOneIsSavedAndLogsOut()
@@ -47,13 +53,13 @@ namespace BellaTro.Ribbon.Tests
                 _host.Press(settings, "okButton");
                 _host.WaitUntil(() => SavedServer() == otherServer.Url, 20, "the new server to be saved");
 
-                using (var registry = new RibbonRegistrySettings()) Assert.True(registry.AutomaticallyCheckForUpdates);
+                Assert.True(AutoUpdateSaved());
                 Assert.False(_host.Module.UserManager.UserIsLoggedIn);
             }
             finally
             {
                 otherServer.Dispose();
-                using (var registry = new RibbonRegistrySettings()) registry.AutomaticallyCheckForUpdates = false;
+                _host.Ui(() => { using (var registry = new RibbonRegistrySettings()) registry.AutomaticallyCheckForUpdates = false; });
             }
         }
 

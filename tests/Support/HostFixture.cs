@@ -69,11 +69,11 @@ namespace BellaTro.Ribbon.Tests.Support
         }
 
         /// <summary>Points the add-in at a server, logged out and without stored credentials.</summary>
-        public void UseServer(string url)
+        public void UseServer(string url) => Ui(() =>
         {
             using (var settings = new RibbonRegistrySettings()) settings.SaveCustomServer(url);
             Module.UserManager.Logout(false, url);
-        }
+        });
 
         /// <summary>What a successful login leaves behind: the credentials stored for the server.</summary>
         public void StoreCredentials(string user, string password)

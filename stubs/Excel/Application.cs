@@ -195,18 +195,27 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>Whether the cell's value, or its formula's result, is anything but text.</summary>
         public bool IsNonText(object Arg1) => !(Value(Arg1) is string text) || text.Length == 0;
 
+        /// <summary>
+        /// Excel runs calls from other threads one at a time; ClosedXML is not thread-safe,
+        /// so cells are created and formula results read under this lock.
+        /// </summary>
+        internal static readonly object Calculation = new object();
+
         private static object Value(object arg)
         {
             if (!(arg is Range r)) return null;
-            var cell = r.Worksheet.Xl.Cell(r.Row, r.Column);
-            try
+            lock (Calculation)
             {
-                return cell.Value;
-            }
-            catch (Exception)
-            {
-                // A formula ClosedXML cannot calculate gives an error value, which is not text.
-                return null;
+                var cell = r.Worksheet.Xl.Cell(r.Row, r.Column);
+                try
+                {
+                    return cell.Value;
+                }
+                catch (Exception)
+                {
+                    // A formula ClosedXML cannot calculate gives an error value, which is not text.
+                    return null;
+                }
             }
         }
     }

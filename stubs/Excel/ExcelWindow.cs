@@ -197,16 +197,19 @@ namespace Microsoft.Office.Interop.Excel
         private string CellText(int row, int column)
         {
             if (_shown == null) return "";
-            var cell = _shown.Xl.Cell(row, column);
-            try
+            lock (WorksheetFunction.Calculation)
             {
-                return cell.HasFormula ? Convert.ToString(cell.Value)
-                    : cell.DataType == XLDataType.DateTime ? cell.GetDateTime().ToShortDateString()
-                    : cell.GetFormattedString();
-            }
-            catch (Exception)
-            {
-                return "=" + cell.FormulaA1;
+                var cell = _shown.Xl.Cell(row, column);
+                try
+                {
+                    return cell.HasFormula ? Convert.ToString(cell.Value)
+                        : cell.DataType == XLDataType.DateTime ? cell.GetDateTime().ToShortDateString()
+                        : cell.GetFormattedString();
+                }
+                catch (Exception)
+                {
+                    return "=" + cell.FormulaA1;
+                }
             }
         }
 

@@ -89,7 +89,10 @@ namespace Microsoft.Office.Interop.Excel
 
         internal List<Area> Areas { get; }
         private IEnumerable<IXLCell> XlCells => Areas.SelectMany(a => Xl.Range(a.R1, a.C1, a.R2, a.C2).Cells());
-        private IXLCell FirstCell => Xl.Cell(Row, Column);
+        private IXLCell FirstCell
+        {
+            get { lock (WorksheetFunction.Calculation) return Xl.Cell(Row, Column); }
+        }
         private IXLWorksheet Xl => Worksheet.Xl;
 
         public Worksheet Worksheet { get; }
@@ -246,9 +249,12 @@ namespace Microsoft.Office.Interop.Excel
                     .SelectMany(r => Enumerable.Range(a.C1, a.C2 - a.C1 + 1).Select(c => Tuple.Create(r, c))))
                 .Where(p =>
                 {
-                    var cell = Xl.Cell(p.Item1, p.Item2);
-                    return cell.GetFormattedString().Contains(text) &&
-                           (locked == null || cell.Style.Protection.Locked == Convert.ToBoolean(locked));
+                    lock (WorksheetFunction.Calculation)
+                    {
+                        var cell = Xl.Cell(p.Item1, p.Item2);
+                        return cell.GetFormattedString().Contains(text) &&
+                               (locked == null || cell.Style.Protection.Locked == Convert.ToBoolean(locked));
+                    }
                 })
                 .ToList();
             if (candidates.Count == 0) return null;

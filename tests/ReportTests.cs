@@ -18,6 +18,7 @@ namespace BellaTro.Ribbon.Tests
         private static readonly string MyDocuments = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
         private readonly HostFixture _host;
         private readonly string[] _before;
+        private readonly int _openedBefore;
 
         public ReportTests(HostFixture host)
         {
@@ -40,6 +41,7 @@ namespace BellaTro.Ribbon.Tests
             });
             _host.Click(Ids.AnalyzeNow);
             _host.WaitUntil(() => _host.Caption(Ids.AnalyzeNow) == "Reanalyze" && _host.Enabled(Ids.FullReport), 30, "the analysis");
+            _openedBefore = _host.Opened.Length;
         }
 
         public void Dispose()
@@ -51,7 +53,8 @@ namespace BellaTro.Ribbon.Tests
 
         private string WaitForDownload(int count)
         {
-            _host.WaitUntil(() => New().Length == count && New().All(_host.Opened.Contains), 30, "the download to be saved and opened");
+            // Only what this test opened counts: an earlier test may have opened a file of the same name.
+            _host.WaitUntil(() => New().Length == count && New().All(_host.Opened.Skip(_openedBefore).Contains), 30, "the download to be saved and opened");
             return New().Last();
         }
 

@@ -7,6 +7,9 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using ClosedXML.Excel;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
 
 namespace Microsoft.Office.Interop.Excel
 {
@@ -134,11 +137,73 @@ namespace Microsoft.Office.Interop.Excel
         public Workbook Open(string Filename)
         {
             // Read through a stream: like Excel, the stand-in opens a workbook whatever its file name says.
-            var workbook = new Workbook(_application, new XLWorkbook(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(Filename))), System.IO.Path.GetFullPath(Filename));
+            var workbook = new Workbook(_application, new XLWorkbook(new System.IO.MemoryStream(Calculated(System.IO.File.ReadAllBytes(Filename)))), System.IO.Path.GetFullPath(Filename));
             _workbooks.Add(workbook);
             _application.OnWorkbookOpen(workbook);
             _application.Activate(workbook);
             return workbook;
+        }
+
+        /// <summary>
+        /// Excel calculates on open the formulas that another program saved without a result. Here
+        /// ClosedXML calculates them in a copy of the file, and the results go into the file as the
+        /// formulas' saved values. A formula ClosedXML cannot parse (a reference to another workbook)
+        /// counts as #REF! in the copy, as one such formula stops every other calculation.
+        /// </summary>
+        private static byte[] Calculated(byte[] file)
+        {
+            var results = new Dictionary<string, XLCellValue>();
+            using (var copy = new XLWorkbook(new System.IO.MemoryStream(file)))
+            {
+                var formulas = copy.Worksheets.SelectMany(s => s.CellsUsed(c => c.HasFormula)).ToList();
+                var unparsed = formulas.Where(c => !Parses(c)).ToList();
+                var uncalculated = formulas.Where(c => c.CachedValue.IsBlank).Except(unparsed).ToList();
+                if (uncalculated.Count == 0) return file;
+                foreach (var cell in unparsed) cell.Value = XLError.CellReference;
+                foreach (var cell in uncalculated) cell.InvalidateFormula();
+                foreach (var cell in uncalculated)
+                {
+                    try
+                    {
+                        results[cell.Worksheet.Name + "!" + cell.Address] = cell.Value;
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            }
+            var calculated = new System.IO.MemoryStream();
+            calculated.Write(file, 0, file.Length);
+            using (var document = SpreadsheetDocument.Open(calculated, true))
+            {
+                foreach (var sheet in document.WorkbookPart.Workbook.Sheets.Elements<Sheet>())
+                {
+                    foreach (var cell in ((WorksheetPart)document.WorkbookPart.GetPartById(sheet.Id)).Worksheet.Descendants<Cell>())
+                    {
+                        if (!results.TryGetValue(sheet.Name + "!" + cell.CellReference, out var value) || value.IsBlank) continue;
+                        cell.CellValue = value.IsText || value.IsError ? new CellValue(value.ToString())
+                            : value.IsBoolean ? new CellValue(value.GetBoolean()) : new CellValue(value.GetUnifiedNumber());
+                        cell.DataType = value.IsText ? new EnumValue<CellValues>(CellValues.String)
+                            : value.IsError ? new EnumValue<CellValues>(CellValues.Error)
+                            : value.IsBoolean ? new EnumValue<CellValues>(CellValues.Boolean) : null;
+                    }
+                }
+            }
+            return calculated.ToArray();
+        }
+
+        /// <summary>Whether ClosedXML can read the cell's formula (it calculates it to find out).</summary>
+        private static bool Parses(IXLCell cell)
+        {
+            try
+            {
+                cell.Worksheet.Evaluate(cell.FormulaA1, cell.Address.ToString());
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         internal void Remove(Workbook workbook)
@@ -190,10 +255,10 @@ namespace Microsoft.Office.Interop.Excel
     public class WorksheetFunction
     {
         /// <summary>Whether the cell's value, or its formula's result, is a number (dates are numbers).</summary>
-        public bool IsNumber(object Arg1) => Value(Arg1) is double || Value(Arg1) is DateTime || Value(Arg1) is TimeSpan;
+        public bool IsNumber(object Arg1) => Value(Arg1)?.IsUnifiedNumber == true;
 
         /// <summary>Whether the cell's value, or its formula's result, is anything but text.</summary>
-        public bool IsNonText(object Arg1) => !(Value(Arg1) is string text) || text.Length == 0;
+        public bool IsNonText(object Arg1) => !(Value(Arg1) is XLCellValue value && value.IsText && value.GetText().Length > 0);
 
         /// <summary>
         /// Excel runs calls from other threads one at a time; ClosedXML is not thread-safe,
@@ -201,7 +266,7 @@ namespace Microsoft.Office.Interop.Excel
         /// </summary>
         internal static readonly object Calculation = new object();
 
-        private static object Value(object arg)
+        private static XLCellValue? Value(object arg)
         {
             if (!(arg is Range r)) return null;
             lock (Calculation)

@@ -12,7 +12,7 @@ namespace Microsoft.Office.Interop.Excel
     public class ExcelWindow : Form
     {
         private readonly Application _application;
-        private readonly DataGridView _grid = new DataGridView();
+        private readonly DataGridView _grid = new DataGridView { Name = "grid" };
         private readonly Panel _body = new Panel { Dock = DockStyle.Fill };
         private readonly ToolStrip _tabs = new ToolStrip { Dock = DockStyle.Bottom, GripStyle = ToolStripGripStyle.Hidden };
         private readonly ToolStripStatusLabel _status = new ToolStripStatusLabel("Ready");
@@ -38,18 +38,18 @@ namespace Microsoft.Office.Interop.Excel
 
             var menu = new MenuStrip();
             var file = new ToolStripMenuItem("&File");
-            file.DropDownItems.Add("&Open...", null, (s, e) => OpenFile());
-            file.DropDownItems.Add("&Save", null, (s, e) => _application.ActiveWorkbook?.Save());
-            file.DropDownItems.Add("&Close Workbook", null, (s, e) => _application.ActiveWorkbook?.Close());
-            file.DropDownItems.Add("E&xit", null, (s, e) => Close());
+            file.DropDownItems.Add("&Open...", null, (s, e) => Command(OpenFile));
+            file.DropDownItems.Add("&Save", null, (s, e) => Command(() => _application.ActiveWorkbook?.Save()));
+            file.DropDownItems.Add("&Close Workbook", null, (s, e) => Command(() => _application.ActiveWorkbook?.Close()));
+            file.DropDownItems.Add("E&xit", null, (s, e) => Command(Close));
             var sheet = new ToolStripMenuItem("&Sheet");
-            sheet.DropDownItems.Add("&New Sheet", null, (s, e) => _application.ActiveWorkbook?.Worksheets.Add());
+            sheet.DropDownItems.Add("&New Sheet", null, (s, e) => Command(() => _application.ActiveWorkbook?.Worksheets.Add()));
             _windowMenu.DropDownOpening += (s, e) =>
             {
                 _windowMenu.DropDownItems.Clear();
                 foreach (Workbook wb in _application.Workbooks)
                 {
-                    var item = (ToolStripMenuItem)_windowMenu.DropDownItems.Add(wb.Name, null, (o, a) => wb.Activate());
+                    var item = (ToolStripMenuItem)_windowMenu.DropDownItems.Add(wb.Name, null, (o, a) => Command(wb.Activate));
                     item.Checked = wb == _application.ActiveWorkbook;
                 }
             };
@@ -87,8 +87,40 @@ namespace Microsoft.Office.Interop.Excel
             pane.Dock = side;
             pane.AutoScroll = true;
             if (side == DockStyle.Right) pane.Width = 460;
+            StackTableRows(pane);
             _body.Controls.Add(pane);
             _grid.BringToFront();
+        }
+
+        /// <summary>
+        /// Windows lays out a table's rows that have no RowStyle as AutoSize rows, one under the other.
+        /// Mono gives the table's spare height to its last row that has a style (the first row of a table
+        /// designed with one style), pushing the rows below it down. A pane's tables get the default style
+        /// for each row added to them, so Mono stacks the rows as Windows does.
+        /// </summary>
+        private static void StackTableRows(Control control)
+        {
+            if (control is TableLayoutPanel table)
+            {
+                table.ControlAdded += (s, e) =>
+                {
+                    while (table.RowStyles.Count * Math.Max(1, table.ColumnCount) < table.Controls.Count) table.RowStyles.Add(new RowStyle());
+                };
+            }
+            foreach (Control child in control.Controls) StackTableRows(child);
+        }
+
+        /// <summary>Runs one of Excel's own commands; its error is Excel's message, not the add-in's.</summary>
+        private void Command(Action command)
+        {
+            try
+            {
+                command();
+            }
+            catch (Exception e)
+            {
+                MessageBox.Show(this, e.Message, "Microsoft Excel", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
         }
 
         /// <summary>Runs the action on the window's thread.</summary>
@@ -124,17 +156,14 @@ namespace Microsoft.Office.Interop.Excel
             return new Range(sheet, new List<Area> { new Area(firstRow, firstColumn, firstRow + Math.Max(rows, 1) - 1, firstColumn + Math.Max(columns, 1) - 1) });
         }
 
-        internal void ShowSelection(Range range) => OnUi(() =>
+        /// <summary>Shows Application.Selection: the grid is redrawn, and every redraw selects it.</summary>
+        internal void ShowSelection() => OnUi(RefreshNow);
+
+        /// <summary>The range's first cell becomes the current cell (which selects it alone), then the range is selected.</summary>
+        private void Select(Range range)
         {
-            RefreshNow();
-            _selecting = true;
             try
             {
-                _grid.ClearSelection();
-                foreach (var a in range.Areas)
-                    for (int r = a.R1; r <= Math.Min(a.R2, _grid.RowCount); r++)
-                        for (int c = a.C1; c <= Math.Min(a.C2, _grid.ColumnCount); c++)
-                            _grid[c - 1, r - 1].Selected = true;
                 if (range.Row <= _grid.RowCount && range.Column <= _grid.ColumnCount && _grid.Rows[range.Row - 1].Visible && _grid.Columns[range.Column - 1].Visible)
                     _grid.CurrentCell = _grid[range.Column - 1, range.Row - 1];
             }
@@ -143,8 +172,12 @@ namespace Microsoft.Office.Interop.Excel
                 // Mono's grid can refuse a current cell just after its rows were rebuilt; the
                 // selection itself is already Application.Selection.
             }
-            _selecting = false;
-        });
+            _grid.ClearSelection();
+            foreach (var a in range.Areas)
+                for (int r = a.R1; r <= Math.Min(a.R2, _grid.RowCount); r++)
+                    for (int c = a.C1; c <= Math.Min(a.C2, _grid.ColumnCount); c++)
+                        _grid[c - 1, r - 1].Selected = true;
+        }
 
         /// <summary>Redraws the active sheet, the tabs and the title soon after a change.</summary>
         internal void RefreshView()
@@ -167,10 +200,10 @@ namespace Microsoft.Office.Interop.Excel
                 {
                     if (ws.Visible != XlSheetVisibility.xlSheetVisible) continue;
                     var tab = new ToolStripButton(ws.Name) { Checked = ws == sheet };
-                    tab.Click += (s, e) => ws.Activate();
+                    tab.Click += (s, e) => Command(ws.Activate);
                     _tabs.Items.Add(tab);
                 }
-                _tabs.Items.Add(new ToolStripButton("+", null, (s, e) => workbook.Worksheets.Add()) { ToolTipText = "New Sheet" });
+                _tabs.Items.Add(new ToolStripButton("+", null, (s, e) => Command(() => workbook.Worksheets.Add())) { ToolTipText = "New Sheet" });
             }
             _selecting = true;
             _shown = sheet;
@@ -190,6 +223,7 @@ namespace Microsoft.Office.Interop.Excel
                 _grid.Rows[r].HeaderCell.Value = (r + 1).ToString();
                 _grid.Rows[r].Visible = !sheet.Xl.Row(r + 1).IsHidden;
             }
+            if (_application.Selection is Range selection && selection.Worksheet == sheet) Select(selection);
             _grid.Invalidate();
             _selecting = false;
         }
@@ -202,9 +236,7 @@ namespace Microsoft.Office.Interop.Excel
                 var cell = _shown.Xl.Cell(row, column);
                 try
                 {
-                    return cell.HasFormula ? Convert.ToString(cell.Value)
-                        : cell.DataType == XLDataType.DateTime ? cell.GetDateTime().ToShortDateString()
-                        : cell.GetFormattedString();
+                    return cell.GetFormattedString();
                 }
                 catch (Exception)
                 {

@@ -270,7 +270,7 @@ namespace Microsoft.Office.Interop.Excel
             if (Worksheet.Workbook.ActiveSheet != Worksheet)
                 throw new COMException("Select method of Range class failed");
             Application.Selection = this;
-            Application.MainWindow.ShowSelection(this);
+            Application.MainWindow.ShowSelection();
         }
 
         private Range Cell(int row, int column) => new Range(Worksheet, new List<Area> { new Area(row, column, row, column) });

@@ -5,6 +5,7 @@
 using System;
 using System.ComponentModel;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Excel = Microsoft.Office.Interop.Excel;
 
@@ -77,7 +78,6 @@ namespace AddinExpress.MSO
         {
             var module = (ADXAddinModule)Activator.CreateInstance(moduleType);
             module.HostApplication = excel;
-            Application.ThreadException += (s, e) => module.RaiseError(e.Exception);
             module.Run(() => module.AddinInitialize?.Invoke(module, EventArgs.Empty));
             RibbonView.Render(module, module.Window.RibbonArea);
             var shortcuts = module.GetContainer().Components.OfType<ADXKeyboardShortcut>().ToList();
@@ -92,9 +92,18 @@ namespace AddinExpress.MSO
             return module;
         }
 
-        /// <summary>Runs add-in code; an exception goes to OnError, as Add-in Express does.</summary>
+        /// <summary>
+        /// Runs add-in code; an exception goes to OnError, as Add-in Express does. The code runs in the
+        /// module's context, so what it hands back to Excel's UI thread (the rest of an async handler,
+        /// or the exception that ends it) runs here too.
+        /// </summary>
         internal void Run(Action action)
         {
+            var excel = SynchronizationContext.Current;
+            if (excel != null && !(excel is HandlerContext))
+            {
+                SynchronizationContext.SetSynchronizationContext(new HandlerContext(this, excel));
+            }
             try
             {
                 action();
@@ -103,6 +112,29 @@ namespace AddinExpress.MSO
             {
                 RaiseError(e);
             }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(excel);
+            }
+        }
+
+        /// <summary>Excel's UI thread, as the add-in's handlers see it: posted work runs through Run.</summary>
+        private sealed class HandlerContext : SynchronizationContext
+        {
+            private readonly ADXAddinModule _module;
+            private readonly SynchronizationContext _excel;
+
+            public HandlerContext(ADXAddinModule module, SynchronizationContext excel)
+            {
+                _module = module;
+                _excel = excel;
+            }
+
+            public override void Post(SendOrPostCallback d, object state) => _excel.Post(s => _module.Run(() => d(s)), state);
+
+            public override void Send(SendOrPostCallback d, object state) => _excel.Send(d, state);
+
+            public override SynchronizationContext CreateCopy() => this;
         }
 
         private void RaiseError(Exception e)

@@ -126,7 +126,7 @@ namespace AddinExpress.MSO
                 foreach (var group in tab.Controls)
                 {
                     bool labels = group.Controls.TrueForAll(c => c is ADXRibbonLabel);
-                    var box = new GroupBox { Text = group.Caption, Name = group.Id, Size = new Size(labels ? 170 : 12 + 82 * group.Controls.FindAll(c => c.Visible).Count, 104) };
+                    var box = new GroupBox { Text = group.Caption, Name = group.Id, Size = new Size(labels ? 150 : 12 + 74 * group.Controls.FindAll(c => c.Visible).Count, 104) };
                     var items = new FlowLayoutPanel { Dock = DockStyle.Fill, WrapContents = false, FlowDirection = labels ? FlowDirection.TopDown : FlowDirection.LeftToRight };
                     foreach (var item in group.Controls) items.Controls.Add(Render(module, item));
                     box.Controls.Add(items);
@@ -143,7 +143,7 @@ namespace AddinExpress.MSO
             Control control;
             if (item is ADXRibbonButton button)
             {
-                var view = new Button { Size = new Size(78, 68), Font = new Font(FontFamily.GenericSansSerif, 7.5f), TextImageRelation = TextImageRelation.ImageAboveText, FlatStyle = FlatStyle.Flat };
+                var view = new Button { Size = new Size(70, 68), Font = new Font(FontFamily.GenericSansSerif, 7.5f), TextImageRelation = TextImageRelation.ImageAboveText, FlatStyle = FlatStyle.Flat };
                 view.FlatAppearance.BorderSize = 0;
                 view.Click += (s, e) => module.Run(button.Click);
                 control = view;

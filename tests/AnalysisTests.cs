@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
@@ -94,6 +95,36 @@ namespace BellaTro.Ribbon.Tests
         }
 
         [Fact]
+        public void AWorkbookAnotherProgramWroteIsAnalyzed()
+        {
+            // Written as openpyxl writes it: a fill without a pattern type and a formula without its result.
+            var path = Path.Combine(_host.Home, "written.xlsx");
+            using (var zip = new ZipArchive(File.Create(path), ZipArchiveMode.Create))
+            {
+                const string main = "http://schemas.openxmlformats.org/spreadsheetml/2006/main", relationships = "http://schemas.openxmlformats.org/officeDocument/2006/relationships";
+                foreach (var part in new Dictionary<string, string>
+                {
+                    { "[Content_Types].xml", "<Types xmlns=\"http://schemas.openxmlformats.org/package/2006/content-types\"><Default Extension=\"rels\" ContentType=\"application/vnd.openxmlformats-package.relationships+xml\"/><Default Extension=\"xml\" ContentType=\"application/xml\"/><Override PartName=\"/xl/workbook.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.sheet.main+xml\"/><Override PartName=\"/xl/worksheets/sheet1.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.worksheet+xml\"/><Override PartName=\"/xl/styles.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.styles+xml\"/></Types>" },
+                    { "_rels/.rels", $"<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\"><Relationship Id=\"rId1\" Type=\"{relationships}/officeDocument\" Target=\"xl/workbook.xml\"/></Relationships>" },
+                    { "xl/workbook.xml", $"<workbook xmlns=\"{main}\" xmlns:r=\"{relationships}\"><sheets><sheet name=\"Plan\" sheetId=\"1\" r:id=\"rId1\"/></sheets></workbook>" },
+                    { "xl/_rels/workbook.xml.rels", $"<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\"><Relationship Id=\"rId1\" Type=\"{relationships}/worksheet\" Target=\"worksheets/sheet1.xml\"/><Relationship Id=\"rId2\" Type=\"{relationships}/styles\" Target=\"styles.xml\"/></Relationships>" },
+                    { "xl/worksheets/sheet1.xml", $"<worksheet xmlns=\"{main}\"><sheetData><row r=\"1\"><c r=\"A1\"><v>10</v></c></row><row r=\"2\"><c r=\"A2\"><v>20</v></c></row><row r=\"3\"><c r=\"A3\"><f>A1+A2</f><v/></c></row></sheetData></worksheet>" },
+                    { "xl/styles.xml", $"<styleSheet xmlns=\"{main}\"><fonts count=\"1\"><font><sz val=\"11\"/><name val=\"Calibri\"/></font></fonts><fills count=\"2\"><fill><patternFill/></fill><fill><patternFill patternType=\"gray125\"/></fill></fills><borders count=\"1\"><border><left/><right/><top/><bottom/><diagonal/></border></borders><cellStyleXfs count=\"1\"><xf numFmtId=\"0\" fontId=\"0\" fillId=\"0\" borderId=\"0\"/></cellStyleXfs><cellXfs count=\"1\"><xf numFmtId=\"0\" fontId=\"0\" fillId=\"0\" borderId=\"0\" xfId=\"0\"/></cellXfs></styleSheet>" }
+                })
+                {
+                    using (var writer = new StreamWriter(zip.CreateEntry(part.Key).Open())) writer.Write(part.Value);
+                }
+            }
+            var workbook = _host.Ui(() => _host.Excel.Workbooks.Open(path));
+
+            AnalyzeAndWatch();
+
+            var id = _host.Ui(() => _host.Module.SessionManager.GetOrCreateWorkbookState(workbook).Id);
+            Assert.Equal("written.xlsx", _host.Server.Workbook(id)?.FileName);
+            Assert.Equal("Reanalyze", _host.Caption(Ids.AnalyzeNow));
+        }
+
+        [Fact]
         public void SectionButtonsShowToggleAndSwitchTheBrowserPane()
         {
             _host.Open("sections.xlsx", Sheets);
@@ -133,6 +164,10 @@ namespace BellaTro.Ribbon.Tests
 
             _host.WaitUntil(() => _host.Ui(() => (_host.Excel.Selection as Excel.Range)?.Address[Type.Missing] == "$B$2:$C$3"), 20, "the selection");
             Assert.Equal("Second", _host.Ui(() => ((Excel.Worksheet)workbook.ActiveSheet).Name));
+            // The grid was redrawn for the other sheet after the link selected the range, and shows it.
+            var grid = _host.Find<DataGridView>(_host.Excel.MainWindow, "grid");
+            Assert.Equal(new[] { "B2", "B3", "C2", "C3" }, _host.Ui(() => grid.SelectedCells.Cast<DataGridViewCell>()
+                .Select(c => grid.Columns[c.ColumnIndex].HeaderText + (c.RowIndex + 1)).OrderBy(a => a).ToArray()));
             Assert.Equal("links.xlsx/Second", _host.Ui(() => _host.Module.SessionManager.CurrentWorkbook.Name + "/" + _host.Module.SessionManager.CurrentWorksheet.Name));
         }
 

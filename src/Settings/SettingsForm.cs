@@ -136,10 +136,12 @@ namespace BellaTro.Ribbon.Settings
         private void ForgetTokenIfServerHasChanged(RibbonRegistrySettings registrySettings)
         {
             var currentServerAddress = registrySettings.GetServer();
+            // No custom server (the box unticked) means the default one, as GetServer reads it.
+            var newServerAddress = string.IsNullOrEmpty(this.CustomServer) ? RibbonRegistrySettings.DefaultServer : this.CustomServer;
 
             // This is a plain string comparison, so any textual difference logs out, even between
             // two forms of the same address.
-            if (currentServerAddress != this.CustomServer)
+            if (currentServerAddress != newServerAddress)
             {
                 AddinModule.CurrentInstance.UserManager.Logout(true, null);
             }
@@ -241,12 +243,13 @@ namespace BellaTro.Ribbon.Settings
                     return null;
                 }
 
-                client.BaseAddress = new UriBuilder(uri) { Scheme = "https" }.Uri;
+                // BaseAddress cannot change once the client has sent a request.
+                var httpsUri = new UriBuilder(uri) { Scheme = "https" }.Uri;
 
                 try
                 {
-                    var response = client.SendAsync(new HttpRequestMessage(HttpMethod.Head, client.BaseAddress)).WaitAndUnwrapException();
-                    return response.StatusCode != HttpStatusCode.InternalServerError ? client.BaseAddress : null;
+                    var response = client.SendAsync(new HttpRequestMessage(HttpMethod.Head, httpsUri)).WaitAndUnwrapException();
+                    return response.StatusCode != HttpStatusCode.InternalServerError ? httpsUri : null;
                 }
                 catch (Exception ex)
                 {

@@ -148,9 +148,10 @@ namespace BellaTro.Ribbon
       this.SessionManager.Flush();
       this.LoadingIndication.Stop();
       this.DisableAllRibbonButtons();
-      // Reset keeps these three enabled because they do not depend on a login or analysis. Analyze
+      // Reset keeps these four enabled because they do not depend on a login or analysis. Analyze
       // Now is also the way to recover.
       this.AnalyzeNowButton.Enabled = true;
+      this.HelpButton.Enabled = true;
       this.HighlighterButton.Enabled = true;
       this.UnhideEverythingButton.Enabled = true;
       // Logout keeps the stored credentials and shows no message.
@@ -713,22 +714,21 @@ namespace BellaTro.Ribbon
         this.ProtectionManagerTaskPane.Hide();
         this.HighlighterTaskPane.Hide();
         this.SessionManager.DeleteWorkbookStateIfExists(wb);
+        // Set for a close that goes ahead. A BeforeSave of this workbook then skips its
+        // highlighter check exactly once and clears it.
+        _closingWorkbook = wb;
       }
-
-      // Set on every close attempt, including a cancelled one. The next BeforeSave then skips its
-      // highlighter check exactly once and clears the flag.
-      _isWorkbookClosing = true;
     }
 
-    private bool _isWorkbookClosing = false;
+    private Excel.Workbook _closingWorkbook;
 
     private void ExcelApp_WorkbookBeforeSave(Excel.Workbook workbook, bool saveAsUi, ref bool cancel)
     {
       // A save raised during a close has already been handled by WorkbookBeforeClose, so the
       // highlighter check is skipped for it.
-      if (_isWorkbookClosing)
+      if (workbook == _closingWorkbook)
       {
-        _isWorkbookClosing = false;
+        _closingWorkbook = null;
         return;
       }
       var state = this.SessionManager.GetOrCreateWorksheetState(this.SessionManager.CurrentWorksheet);

@@ -191,6 +191,8 @@ namespace BellaTro.Ribbon.Highlighter
                 {
                     AddinModule.CurrentInstance.HighlighterTaskPane.SetState(FormState);
                     AddinModule.CurrentInstance.HighlighterTaskPane.RefreshView();
+                    // The close that WorkbookBeforeClose held back until the highlighter was off.
+                    Workbook.Close();
                 });
             }
         }

@@ -122,17 +122,18 @@ namespace BellaTro.Ribbon.Highlighter
         private bool IsAnyTargetFunction(ParseTreeNode node)
         {
             var n = node;
-            // Built-in and user-defined calls both have the shape call, then name, then token; any
-            // other shape is not a target.
-            if (ExcelFormulaParser.Type(n) != "FunctionCall" && ExcelFormulaParser.Type(n) != "UDFunctionCall") return false;
+            // Built-in, user-defined and reference-returning calls (IF, INDEX, CHOOSE, OFFSET,
+            // INDIRECT) all have the shape call, then name, then token; any other shape is not a target.
+            if (ExcelFormulaParser.Type(n) != "FunctionCall" && ExcelFormulaParser.Type(n) != "UDFunctionCall" && ExcelFormulaParser.Type(n) != "ReferenceFunctionCall") return false;
             if (n.ChildNodes.Count == 0) return false;
 
             var m = n.ChildNodes[0];
-            if (ExcelFormulaParser.Type(m) != "FunctionName" && ExcelFormulaParser.Type(m) != "UDFName") return false;
+            if (ExcelFormulaParser.Type(m) != "FunctionName" && ExcelFormulaParser.Type(m) != "UDFName" && ExcelFormulaParser.Type(m) != "RefFunctionName") return false;
             if (m.ChildNodes.Count == 0) return false;
 
             var k = m.ChildNodes[0];
-            if (ExcelFormulaParser.Type(k) != "ExcelFunction" && ExcelFormulaParser.Type(k) != "UDFToken") return false;
+            if (ExcelFormulaParser.Type(k) != "ExcelFunction" && ExcelFormulaParser.Type(k) != "UDFToken" &&
+                ExcelFormulaParser.Type(k) != "ExcelRefFunctionToken" && ExcelFormulaParser.Type(k) != "ExcelConditionalRefFunctionToken") return false;
 
             var name = k.Token?.ValueString;
             if (name == null) return false;

@@ -25,58 +25,60 @@ namespace BellaTro.Ribbon.Highlighter.Calculators
             switch (FormState.FunctionTypeSelection)
             {
                 case "Sum, subtotal, +, -":
-                    ConditionalFormats.Add(HighlighterConfigData.Colors["FunctionType Summation -"],
-                        HighlighterConfigData.Conditions["FunctionType Summation -"], null, true);
-                    ConditionalFormats.Add(HighlighterConfigData.Colors["FunctionType Summation +"],
-                        HighlighterConfigData.Conditions["FunctionType Summation +"], null, true);
-                    ConditionalFormats.Add(HighlighterConfigData.Colors["FunctionType Summation Subtotal"],
-                        HighlighterConfigData.Conditions["FunctionType Summation Subtotal"], null, true);
+                    // Each Add puts its rule before the others, so the rules go in from the lowest priority
+                    // to the highest (CellReferenceSearchDefinitions' order).
                     ConditionalFormats.Add(HighlighterConfigData.Colors["FunctionType Summation Sum"],
                         HighlighterConfigData.Conditions["FunctionType Summation Sum"], null, true);
+                    ConditionalFormats.Add(HighlighterConfigData.Colors["FunctionType Summation Subtotal"],
+                        HighlighterConfigData.Conditions["FunctionType Summation Subtotal"], null, true);
+                    ConditionalFormats.Add(HighlighterConfigData.Colors["FunctionType Summation +"],
+                        HighlighterConfigData.Conditions["FunctionType Summation +"], null, true);
+                    ConditionalFormats.Add(HighlighterConfigData.Colors["FunctionType Summation -"],
+                        HighlighterConfigData.Conditions["FunctionType Summation -"], null, true);
                     // The category passed here is also the middle part of the colour keys built in
                     // AddReferredCellsBorder, e.g. "FunctionType Lookup Vlookup".
                     HighlightReferredCellReferences("Summation");
                     break;
 
                 case "Average, min, max":
-                    ConditionalFormats.Add(HighlighterConfigData.Colors["FunctionType Statistics Max"],
-                        HighlighterConfigData.Conditions["FunctionType Statistics Max"], null, true);
-                    ConditionalFormats.Add(HighlighterConfigData.Colors["FunctionType Statistics Min"],
-                        HighlighterConfigData.Conditions["FunctionType Statistics Min"], null, true);
                     ConditionalFormats.Add(HighlighterConfigData.Colors["FunctionType Statistics Average"],
                         HighlighterConfigData.Conditions["FunctionType Statistics Average"], null, true);
+                    ConditionalFormats.Add(HighlighterConfigData.Colors["FunctionType Statistics Min"],
+                        HighlighterConfigData.Conditions["FunctionType Statistics Min"], null, true);
+                    ConditionalFormats.Add(HighlighterConfigData.Colors["FunctionType Statistics Max"],
+                        HighlighterConfigData.Conditions["FunctionType Statistics Max"], null, true);
                     HighlightReferredCellReferences("Statistics");
                     break;
 
                 case "Count, counta":
-                    ConditionalFormats.Add(HighlighterConfigData.Colors["FunctionType Count Counta"],
-                        HighlighterConfigData.Conditions["FunctionType Count Counta"], null, true);
                     ConditionalFormats.Add(HighlighterConfigData.Colors["FunctionType Count Count"],
                         HighlighterConfigData.Conditions["FunctionType Count Count"], null, true);
+                    ConditionalFormats.Add(HighlighterConfigData.Colors["FunctionType Count Counta"],
+                        HighlighterConfigData.Conditions["FunctionType Count Counta"], null, true);
                     HighlightReferredCellReferences("Count");
                     break;
 
                 case "Lookup, vlookup, hlookup":
-                    ConditionalFormats.Add(HighlighterConfigData.Colors["FunctionType Lookup IndexMatch"],
-                        HighlighterConfigData.Conditions["FunctionType Lookup IndexMatch"], null, true);
-                    ConditionalFormats.Add(HighlighterConfigData.Colors["FunctionType Lookup Hlookup"],
-                        HighlighterConfigData.Conditions["FunctionType Lookup Hlookup"], null, true);
-                    ConditionalFormats.Add(HighlighterConfigData.Colors["FunctionType Lookup Vlookup"],
-                        HighlighterConfigData.Conditions["FunctionType Lookup Vlookup"], null, true);
                     ConditionalFormats.Add(HighlighterConfigData.Colors["FunctionType Lookup Lookup"],
                         HighlighterConfigData.Conditions["FunctionType Lookup Lookup"], null, true);
+                    ConditionalFormats.Add(HighlighterConfigData.Colors["FunctionType Lookup Vlookup"],
+                        HighlighterConfigData.Conditions["FunctionType Lookup Vlookup"], null, true);
+                    ConditionalFormats.Add(HighlighterConfigData.Colors["FunctionType Lookup Hlookup"],
+                        HighlighterConfigData.Conditions["FunctionType Lookup Hlookup"], null, true);
+                    ConditionalFormats.Add(HighlighterConfigData.Colors["FunctionType Lookup IndexMatch"],
+                        HighlighterConfigData.Conditions["FunctionType Lookup IndexMatch"], null, true);
                     HighlightReferredCellReferences("Lookup");
                     break;
 
                 case "If, sumif, countif":
-                    ConditionalFormats.Add(HighlighterConfigData.Colors["FunctionType Conditions IferrorIfna"],
-                        HighlighterConfigData.Conditions["FunctionType Conditions IferrorIfna"], null, true);
-                    ConditionalFormats.Add(HighlighterConfigData.Colors["FunctionType Conditions Countif(s)"],
-                        HighlighterConfigData.Conditions["FunctionType Conditions Countif(s)"], null, true);
-                    ConditionalFormats.Add(HighlighterConfigData.Colors["FunctionType Conditions Sumif(s)"],
-                        HighlighterConfigData.Conditions["FunctionType Conditions Sumif(s)"], null, true);
                     ConditionalFormats.Add(HighlighterConfigData.Colors["FunctionType Conditions If"],
                         HighlighterConfigData.Conditions["FunctionType Conditions If"], null, true);
+                    ConditionalFormats.Add(HighlighterConfigData.Colors["FunctionType Conditions Sumif(s)"],
+                        HighlighterConfigData.Conditions["FunctionType Conditions Sumif(s)"], null, true);
+                    ConditionalFormats.Add(HighlighterConfigData.Colors["FunctionType Conditions Countif(s)"],
+                        HighlighterConfigData.Conditions["FunctionType Conditions Countif(s)"], null, true);
+                    ConditionalFormats.Add(HighlighterConfigData.Colors["FunctionType Conditions IferrorIfna"],
+                        HighlighterConfigData.Conditions["FunctionType Conditions IferrorIfna"], null, true);
                     HighlightReferredCellReferences("Conditions");
                     break;
 

@@ -108,9 +108,18 @@ namespace BellaTro.Ribbon.Session
             Notify(StateChange.Activate);
         }
 
-        /// <summary>Tells the existing managers of the current workbook and sheet about the change.</summary>
+        /// <summary>
+        /// Tells the existing managers of the current workbook and sheet about the change. A sheet's
+        /// first activation creates its managers, so the open panes show that sheet's own state.
+        /// </summary>
         private void Notify(StateChange change)
         {
+            if (change == StateChange.Activate && CurrentWorksheet != null)
+            {
+                var state = GetOrCreateWorksheetState(CurrentWorksheet);
+                _ = state.Highlighter;
+                _ = state.ProtectionManager;
+            }
             var managers = new List<object>();
             if (CurrentWorkbook != null && _workbookStates.TryGetValue(CurrentWorkbook, out var workbookState))
                 managers.AddRange(workbookState.Managers);

@@ -78,13 +78,15 @@ namespace Microsoft.Office.Interop.Excel
             return new Range(Arg1.Worksheet, Arg1.Areas.Concat(Arg2.Areas).ToList());
         }
 
-        internal void Activate(Workbook workbook)
+        /// <summary>Makes the workbook the active one; opened raises WorkbookOpen before WorkbookActivate.</summary>
+        internal void Activate(Workbook workbook, Action opened = null)
         {
             if (_activeWorkbook == workbook) return;
             _activeWorkbook = workbook;
             if (workbook != null)
             {
                 Selection = workbook.ActiveSheet is Worksheet sheet ? sheet.Range["A1"] : null;
+                opened?.Invoke();
                 WorkbookActivate?.Invoke(workbook);
             }
             MainWindow.RefreshView();
@@ -139,8 +141,8 @@ namespace Microsoft.Office.Interop.Excel
             // Read through a stream: like Excel, the stand-in opens a workbook whatever its file name says.
             var workbook = new Workbook(_application, new XLWorkbook(new System.IO.MemoryStream(Calculated(System.IO.File.ReadAllBytes(Filename)))), System.IO.Path.GetFullPath(Filename));
             _workbooks.Add(workbook);
-            _application.OnWorkbookOpen(workbook);
-            _application.Activate(workbook);
+            // As in Excel, the opened workbook is already the active one when WorkbookOpen is raised.
+            _application.Activate(workbook, () => _application.OnWorkbookOpen(workbook));
             return workbook;
         }
 

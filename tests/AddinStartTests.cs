@@ -36,7 +36,6 @@ namespace BellaTro.Ribbon.Tests
         public void HelpOpensTheHelpPage()
         {
             _host.Open("help.xlsx", wb => wb.AddWorksheet("Sheet1"));
-            AddinStartTests.EnableHelp(_host);
 
             _host.Click(Ids.Help);
 
@@ -53,17 +52,11 @@ namespace BellaTro.Ribbon.Tests
             Assert.StartsWith("Something went wrong with the BellaTro Ribbon.", _host.MessageOf(message));
             _host.Answer("");
             _host.WaitUntil(() => !_host.Enabled(Ids.Settings), 20, "the ribbon to reset");
-            foreach (var id in new[] { Ids.AnalyzeNow, Ids.Highlighter, Ids.Unhide })
+            // Help needs no login or analysis either.
+            foreach (var id in new[] { Ids.AnalyzeNow, Ids.Highlighter, Ids.Unhide, Ids.Help })
                 Assert.True(_host.Enabled(id), id);
-            foreach (var id in Ids.ResultButtons.Concat(new[] { Ids.Settings, Ids.Help }))
+            foreach (var id in Ids.ResultButtons.Concat(new[] { Ids.Settings }))
                 Assert.False(_host.Enabled(id), id);
-            EnableHelp(_host);
         }
-
-        /// <summary>A reset disables Help until Excel restarts; later tests get it back.</summary>
-        internal static void EnableHelp(HostFixture host) =>
-            host.Ui(() => ((AddinExpress.MSO.ADXRibbonButton)typeof(AddinModule)
-                .GetField("HelpButton", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .GetValue(host.Module)).Enabled = true);
     }
 }

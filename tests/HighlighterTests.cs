@@ -142,6 +142,56 @@ namespace BellaTro.Ribbon.Tests
             Off();
         }
 
+        private void Category(string selection)
+        {
+            var pane = Pane();
+            _host.Ui(() => _host.Find<ComboBox>(pane, "FunctionTypeComboBox").SelectedItem = selection);
+            WaitForHighlighter();
+        }
+
+        [Fact]
+        public void IfAndIndexBorderTheCellsTheyReferTo()
+        {
+            _host.Ui(() =>
+            {
+                var sheet = (Excel.Worksheet)_workbook.ActiveSheet;
+                sheet.Range["C1"].Formula = "=IF(A2>1,\"big\",\"small\")";
+                sheet.Range["C2"].Formula = "=INDEX(A1:A3,2)";
+            });
+            SwitchOn(pane =>
+            {
+                Untick(pane, "FormulasCheckBox");
+                Tick(pane, "FunctionTypeCheckBox");
+                _host.Find<ComboBox>(pane, "FunctionTypeComboBox").SelectedItem = "If, sumif, countif";
+            });
+
+            Assert.Equal(XLBorderStyleValues.Thin, Format(Saved(), HighlighterConfigData.Conditions["Always Active"], "A2").Style.Border.LeftBorder);
+            Category("Lookup, vlookup, hlookup");
+            Assert.Equal(XLBorderStyleValues.Thin, Format(Saved(), HighlighterConfigData.Conditions["Always Active"], "A1:A3").Style.Border.LeftBorder);
+            Off();
+        }
+
+        [Fact]
+        public void TheSpecificFunctionRulesRankAboveTheBroadOnes()
+        {
+            // The saved .xlsx numbers the rules' priorities in the order it lists them.
+            int Priority(List<IXLConditionalFormat> formats, string key) => formats.IndexOf(Format(formats, HighlighterConfigData.Conditions[key]));
+            SwitchOn(pane =>
+            {
+                Untick(pane, "FormulasCheckBox");
+                Tick(pane, "FunctionTypeCheckBox");
+                _host.Find<ComboBox>(pane, "FunctionTypeComboBox").SelectedItem = "Lookup, vlookup, hlookup";
+            });
+
+            var lookup = Saved();
+            Assert.True(Priority(lookup, "FunctionType Lookup IndexMatch") < Priority(lookup, "FunctionType Lookup Hlookup"));
+            Assert.True(Priority(lookup, "FunctionType Lookup Vlookup") < Priority(lookup, "FunctionType Lookup Lookup"));
+            Category("If, sumif, countif");
+            var conditions = Saved();
+            Assert.True(Priority(conditions, "FunctionType Conditions Sumif(s)") < Priority(conditions, "FunctionType Conditions If"));
+            Off();
+        }
+
         [Fact]
         public void FormulaScopeGroupsFormulasByWhatTheyReferTo()
         {
@@ -187,9 +237,9 @@ namespace BellaTro.Ribbon.Tests
         [Fact]
         public void SavingWithTheHighlighterOnSavesWithoutItsFormatsAndSwitchesItBackOn()
         {
-            // The first save after a workbook closed skips the highlighter's check once, as
-            // AddinModule's close handler says; the fixture has just closed workbooks.
-            _host.Ui(() => _workbook.Save());
+            // Another workbook's close skips no check of this workbook's save.
+            var other = _host.Open("closed.xlsx", wb => wb.AddWorksheet("Sheet1"));
+            _host.Ui(() => other.Close());
             SwitchOn(pane => Tick(pane, "FormulasCheckBox"));
 
             _host.Ui(() => _workbook.Save());
@@ -200,6 +250,31 @@ namespace BellaTro.Ribbon.Tests
             var saved = new XLWorkbook(new MemoryStream(File.ReadAllBytes(_workbook.FullName))).Worksheet("Calc");
             Assert.Empty(saved.ConditionalFormats);
             Assert.Contains(Saved(), f => f.Values[1].Value == HighlighterConfigData.Conditions["Formulas Default"].TrimStart('='));
+            Off();
+        }
+
+        [Fact]
+        public void ClosingWithTheHighlighterOnClosesTheWorkbookOnceItIsOff()
+        {
+            SwitchOn(pane => Tick(pane, "FormulasCheckBox"));
+
+            Assert.False(_host.Ui(() => _workbook.Close()));
+
+            _host.WaitUntil(() => _host.Ui(() => !_host.Excel.Workbooks.Cast<Excel.Workbook>().Contains(_workbook)), 30, "the workbook to close");
+            Assert.False(_host.Ui(() => Pane().Visible));
+        }
+
+        [Fact]
+        public void ASheetsFirstVisitShowsItsOwnStateInThePane()
+        {
+            SwitchOn(pane => Tick(pane, "FormulasCheckBox"));
+
+            _host.Ui(() => ((Excel.Worksheet)_workbook.Worksheets["Other"]).Activate());
+            WaitForHighlighter();
+
+            Assert.False(_host.Ui(() => _host.Find<CheckBox>(Pane(), "IsEnabledCheckBox").Checked));
+            _host.Ui(() => ((Excel.Worksheet)_workbook.Worksheets["Calc"]).Activate());
+            Assert.True(_host.Ui(() => _host.Find<CheckBox>(Pane(), "IsEnabledCheckBox").Checked));
             Off();
         }
 

@@ -64,6 +64,37 @@ namespace BellaTro.Ribbon.Tests
         }
 
         [Fact]
+        public void AnHttpAddressWhereNothingAnswersIsRefusedAfterTheHttpsTry()
+        {
+            _host.ClickLater(Ids.Settings);
+            var settings = _host.WaitForForm("Settings");
+            _host.Type(settings, "serverAddressTextBox", "http://127.0.0.1:" + HostFixture.FreePort());
+            _host.Press(settings, "okButton");
+
+            _host.WaitUntil(() => _host.Ui(() => _host.Find<Label>(settings, "serverAddressInvalidLabel").Visible), 20, "the invalid address label");
+            Assert.Contains(settings, _host.Forms());
+            _host.Answer("Settings", DialogResult.Cancel);
+            Assert.Equal(_host.Server.Url, SavedServer());
+        }
+
+        [Fact]
+        public void SavingWithTheDefaultServerUnchangedKeepsTheLogin()
+        {
+            _host.StoreCredentials(HostFixture.User, HostFixture.Password);
+            _host.Module.UserManager.GetTokenAsync().Wait();
+            _host.Ui(() => { using (var registry = new RibbonRegistrySettings()) registry.SaveCustomServer(null); });
+
+            _host.ClickLater(Ids.Settings);
+            var settings = _host.WaitForForm("Settings");
+            Assert.False(_host.Ui(() => _host.Find<CheckBox>(settings, "customServerCheckBox").Checked));
+            _host.Press(settings, "okButton");
+            _host.WaitUntil(() => !_host.Forms().Contains(settings), 20, "the dialog to close");
+
+            Assert.True(_host.Ui(() => _host.Module.UserManager.UserIsLoggedIn));
+            Assert.Equal(RibbonRegistrySettings.DefaultServer, SavedServer());
+        }
+
+        [Fact]
         public void CancelKeepsTheOldSettings()
         {
             _host.ClickLater(Ids.Settings);

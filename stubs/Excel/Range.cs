@@ -7,6 +7,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using ClosedXML.Excel;
+using ClosedXML.Parser;
 
 namespace Microsoft.Office.Interop.Excel
 {
@@ -133,7 +134,29 @@ namespace Microsoft.Office.Interop.Excel
             }
         }
 
-        public object FormulaR1C1 => FirstCell.HasFormula ? "=" + FirstCell.FormulaR1C1 : FirstCell.GetString();
+        /// <summary>
+        /// ClosedXML's parser reads a reference to another workbook only in the file's form, [1]Sheet1!A1,
+        /// so each workbook's name stands for an index during the conversion.
+        /// </summary>
+        public object FormulaR1C1
+        {
+            get
+            {
+                if (!FirstCell.HasFormula) return FirstCell.GetString();
+                var books = new List<string>();
+                var indexed = BookPattern.Replace(FirstCell.FormulaA1, m =>
+                {
+                    if (!m.Groups[1].Success) return m.Value;
+                    if (!books.Contains(m.Groups[1].Value)) books.Add(m.Groups[1].Value);
+                    return "[" + (books.IndexOf(m.Groups[1].Value) + 1) + "]";
+                });
+                return "=" + BookPattern.Replace(FormulaConverter.ToR1C1(indexed, Row, Column),
+                    m => m.Groups[1].Success ? "[" + books[int.Parse(m.Groups[1].Value) - 1] + "]" : m.Value);
+            }
+        }
+
+        /// <summary>Strings, and the [book] before a sheet's name (not R[1]C[1] or Table[Column]).</summary>
+        private static readonly Regex BookPattern = new Regex(@"""[^""]*""|(?<![\w\]])\[([^\[\]]+)\](?=[^\[\]""]*!)");
 
         public object HasFormula => XlCells.All(c => c.HasFormula);
 

@@ -280,8 +280,9 @@ namespace Microsoft.Office.Interop.Excel
                 }
                 catch (Exception)
                 {
-                    // A formula ClosedXML cannot calculate gives an error value, which is not text.
-                    return null;
+                    // ClosedXML recalculates the whole workbook, and one formula it cannot parse stops
+                    // that; the cell keeps the result it had (one calculated on open).
+                    return cell.CachedValue;
                 }
             }
         }

@@ -73,10 +73,10 @@ namespace BellaTro.Ribbon.Tests
         private void Untick(Form pane, string name) => _host.Find<CheckBox>(pane, name).Checked = false;
 
         /// <summary>The highlighter's formats as the saved .xlsx holds them.</summary>
-        private List<IXLConditionalFormat> Saved()
+        private List<IXLConditionalFormat> Saved(Excel.Workbook workbook = null)
         {
             var path = Path.Combine(_host.Home, Guid.NewGuid() + ".xlsx");
-            _host.Ui(() => _workbook.SaveCopyAs(path));
+            _host.Ui(() => (workbook ?? _workbook).SaveCopyAs(path));
             return new XLWorkbook(new MemoryStream(File.ReadAllBytes(path))).Worksheet("Calc").ConditionalFormats.ToList();
         }
 
@@ -231,6 +231,37 @@ namespace BellaTro.Ribbon.Tests
             Assert.Equal(XLBorderStyleValues.Thin, b1.Style.Border.TopBorder);
             Assert.NotEqual(XLBorderStyleValues.Thin, b1.Style.Border.BottomBorder);
             Assert.Equal(XLBorderStyleValues.Thin, b2.Style.Border.BottomBorder);
+            Off();
+        }
+
+        [Fact]
+        public void AReferenceToAnotherWorkbookLeavesConsistentFormulasAndTheOtherResultsWorking()
+        {
+            var path = Path.Combine(_host.Home, "external.xlsx");
+            using (var built = new XLWorkbook())
+            {
+                var sheet = built.AddWorksheet("Calc");
+                sheet.Cell(1, 1).Value = 2;
+                sheet.Cell(1, 2).FormulaA1 = "A1*2";
+                sheet.Cell(2, 2).FormulaA1 = "A1*3";
+                built.SaveAs(path);
+            }
+            // ClosedXML cannot write a reference to another workbook; the file gets it as other programs write it.
+            using (var document = DocumentFormat.OpenXml.Packaging.SpreadsheetDocument.Open(path, true))
+                document.WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<DocumentFormat.OpenXml.Spreadsheet.CellFormula>().Last().Text = "[Other.xlsx]Sheet1!A1";
+            var workbook = _host.Ui(() => _host.Excel.Workbooks.Open(path));
+            SwitchOn(pane => { Untick(pane, "FormulasCheckBox"); Tick(pane, "ConsistentFormulasCheckBox"); });
+            Assert.Contains(Saved(workbook), f => f.Values[1].Value == HighlighterConfigData.Conditions["ConsistentFormulas"].TrimStart('=') && Ranges(f).Contains("B1:B2"));
+
+            // A new sheet makes ClosedXML recalculate the workbook, which it cannot parse.
+            _host.Ui(() => workbook.Worksheets.Add());
+            WaitForHighlighter();
+            _host.Ui(() => ((Excel.Worksheet)workbook.Worksheets["Calc"]).Activate());
+            WaitForHighlighter();
+            _host.Ui(() => Tick(Pane(), "DataTypeCheckBox"));
+            WaitForHighlighter();
+
+            Assert.Equal(new[] { "A1:B1" }, Ranges(Format(Saved(workbook), HighlighterConfigData.Conditions["DataType Number"])));
             Off();
         }
 

@@ -351,9 +351,9 @@ namespace BellaTro.Ribbon
       {
         MessageBox.Show("Something went wrong with the BellaTro Ribbon. Please reanalyze to try again.\r\n\r\n" + e.ADXError.Message);
       }
-      // Any unhandled add-in error returns the add-in to a logged-out, idle state. Marking the
-      // error handled stops Add-in Express from reporting it again.
-      Reset();
+      // Before shutdown, any unhandled add-in error returns the add-in to a logged-out, idle
+      // state. Marking the error handled stops Add-in Express from reporting it again.
+      if (!this._finalizerHasBeenCalled) Reset();
       e.Handled = true;
     }
 
@@ -557,12 +557,14 @@ namespace BellaTro.Ribbon
     {
       this.SessionManager.EnsureStableState();
 
-      SettingsForm settingsForm = new SettingsForm();
-      settingsForm.ShowDialog(this.Win32WindowInstance);
-      // Settings are persisted only when the dialog returns OK. Cancel discards the edits.
-      if (settingsForm.DialogResult == DialogResult.OK)
+      using (SettingsForm settingsForm = new SettingsForm())
       {
-        settingsForm.SaveSettings();
+        settingsForm.ShowDialog(this.Win32WindowInstance);
+        // Settings are persisted only when the dialog returns OK. Cancel discards the edits.
+        if (settingsForm.DialogResult == DialogResult.OK)
+        {
+          settingsForm.SaveSettings();
+        }
       }
       UpdateRibbonStatus();
     }
@@ -689,14 +691,13 @@ namespace BellaTro.Ribbon
 
     private void ExcelApp_WorkbookBeforeClose(Excel.Workbook wb, ref bool cancel)
     {
-      // A workbook with no active sheet has no worksheet state or highlighter to check, so only
-      // its workbook state is dropped.
-      if (wb.ActiveSheet == null)
+      // A workbook with no active worksheet (none, or a chart sheet) has no worksheet state or
+      // highlighter to check, so only its workbook state is dropped.
+      if (!(wb.ActiveSheet is Worksheet ws))
       {
         this.SessionManager.DeleteWorkbookStateIfExists(wb);
         return;
       }
-      var ws = (Worksheet)wb.ActiveSheet;
       var state = this.SessionManager.GetOrCreateWorksheetState(ws);
       var task = state.Highlighter;
 

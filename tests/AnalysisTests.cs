@@ -149,6 +149,36 @@ namespace BellaTro.Ribbon.Tests
         }
 
         [Fact]
+        public void ASectionAskedForBeforeTheLoginOpensOnExcelsThread()
+        {
+            _host.Open("signin.xlsx", Sheets);
+            AnalyzeAndWatch();
+            var pane = _host.Ui(() => _host.Module.BrowserTaskPane);
+            // A pane that has not built its browser yet, and a signed-out user: the rest of the
+            // click runs after the login request, off Excel's thread.
+            _host.Ui(() =>
+            {
+                var wrapper = typeof(BrowserTaskPane).GetField("_browserWrapper", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                ((IDisposable)wrapper.GetValue(pane))?.Dispose();
+                wrapper.SetValue(pane, null);
+                _host.Module.UserManager.Logout(true, null);
+            });
+            Control.CheckForIllegalCrossThreadCalls = true;
+            try
+            {
+                _host.ClickLater(Ids.FormulaBreakdown);
+                _host.Answer("Sign in");
+
+                _host.WaitUntil(() => _host.Ui(() => pane.Controls.Find("address", true).SingleOrDefault()?.Text ?? "").Contains("/formulas?"), 20, "the formulas section");
+                Assert.True(pane.Visible);
+            }
+            finally
+            {
+                Control.CheckForIllegalCrossThreadCalls = false;
+            }
+        }
+
+        [Fact]
         public void ARalbevelLinkSelectsTheRange()
         {
             var workbook = _host.Open("links.xlsx", Sheets);

@@ -53,6 +53,11 @@ namespace BellaTro.Ribbon.Tests
         public void CancellingTheLoginEndsTheAction()
         {
             _host.ClickLater(Ids.AnalyzeNow);
+            var login = _host.WaitForForm("Sign in");
+            // The Register link lies within its group box and the dialog, where it can be clicked.
+            var register = _host.Find<LinkLabel>(login, "RegisterLink");
+            Assert.True(_host.Ui(() => register.Parent.ClientRectangle.Contains(register.Bounds)
+                && login.ClientRectangle.Contains(login.RectangleToClient(register.Parent.RectangleToScreen(register.Bounds)))));
             _host.Answer("Sign in", DialogResult.Cancel);
 
             Thread.Sleep(500);

@@ -118,7 +118,10 @@ namespace BellaTro.Ribbon.Tests
             _host.Press(settings, "ForgetLoginCredentialsLink");
             _host.Answer("Forget login credentials");
             _host.WaitUntil(() => !_host.Module.UserManager.UserIsLoggedIn, 20, "the logout");
-            _host.Answer("Settings", DialogResult.Cancel);
+            // The custom address the link checked is not saved once the box is unticked.
+            _host.Ui(() => _host.Find<CheckBox>(settings, "customServerCheckBox").Checked = false);
+            _host.Press(settings, "okButton");
+            _host.WaitUntil(() => SavedServer() == RibbonRegistrySettings.DefaultServer, 20, "the default server to be saved");
 
             using (var storage = new CredentialsStorage()) Assert.Null(storage.GetCredentials());
         }

@@ -45,12 +45,17 @@ namespace BellaTro.Ribbon.BrowserWindow
                 return; // User is not logged in.
             }
 
-            var workbook = AddinModule.SessionManager.CurrentWorkbook;
-            WorkbookState state = AddinModule.SessionManager.GetOrCreateWorkbookState(workbook);
-            var workbookId = state.Id;
-            var url = new UrlHelper(ralbevelAppSection).GetUrl(workbookId, token);
-            BrowserTaskPane.Display();
-            BrowserTaskPane.LoadUrl(ralbevelAppSection, url);
+            // The token may have come back on a pool thread, so Excel and the pane are used on
+            // Excel's UI thread.
+            AddinModule.Dispatcher.Invoke(() =>
+            {
+                var workbook = AddinModule.SessionManager.CurrentWorkbook;
+                WorkbookState state = AddinModule.SessionManager.GetOrCreateWorkbookState(workbook);
+                var workbookId = state.Id;
+                var url = new UrlHelper(ralbevelAppSection).GetUrl(workbookId, token);
+                BrowserTaskPane.Display();
+                BrowserTaskPane.LoadUrl(ralbevelAppSection, url);
+            });
         }
 
         private async Task TryLoadAndShow(RalbevelAppSection ralbevelAppSection)

@@ -75,11 +75,14 @@ namespace BellaTro.Ribbon.Common
             var fileName = Path.GetFileName(new UriBuilder(_updatePath).Path);
             var localPath = Path.Combine(GetAssemblyDirectory(), fileName);
 
-            DownloadUpdaterAsync(localPath).WaitWithoutException();
-            RunUpdater(localPath);
+            // A failed or partial download is not run.
+            if (DownloadUpdaterAsync(localPath).WaitAndUnwrapException())
+            {
+                RunUpdater(localPath);
+            }
         }
 
-        private async Task DownloadUpdaterAsync(string localPath)
+        private async Task<bool> DownloadUpdaterAsync(string localPath)
         {
             ServicePointManagerConfiguration.Ensure.Tls12().And.RelaxedServerCertificateValidation();
             try
@@ -92,10 +95,12 @@ namespace BellaTro.Ribbon.Common
                     var stream = await client.GetStreamAsync(client.BaseAddress).ConfigureAwait(false);
                     await SaveStreamToFileAsync(stream, localPath).ConfigureAwait(false);
                 }
+                return true;
             }
             catch (Exception e)
             {
                 MyLogger.Error(e, "Error while downloading the updater.");
+                return false;
             }
         }
 

@@ -60,7 +60,8 @@ namespace BellaTro.Ribbon.Login
                     string responseString = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                     try
                     {
-                        return JsonConvert.DeserializeObject<LoginResponse>(responseString);
+                        // An empty body deserializes to null and counts as a failed login.
+                        return JsonConvert.DeserializeObject<LoginResponse>(responseString) ?? new LoginResponse();
                     }
                     catch (Exception e)
                     {
@@ -178,25 +179,33 @@ namespace BellaTro.Ribbon.Login
             var loginForm = new LoginForm();
 
             // Loops until a login succeeds or the dialog closes without OK. After the first
-            // request the loop runs off the UI thread, so the dialog goes through the dispatcher.
-            while (!UserIsLoggedIn)
+            // request the loop runs off the UI thread, so the dialog and its fields go through the
+            // dispatcher.
+            try
             {
-                DialogResult result = AddinModule.CurrentInstance.Dispatcher.Invoke(
-                    () => loginForm.ShowDialog(AddinModule.CurrentInstance.Win32WindowInstance));
-
-                if (result != DialogResult.OK)
+                while (!UserIsLoggedIn)
                 {
-                    return false;
+                    DialogResult result = AddinModule.CurrentInstance.Dispatcher.Invoke(
+                        () => loginForm.ShowDialog(AddinModule.CurrentInstance.Win32WindowInstance));
+
+                    if (result != DialogResult.OK)
+                    {
+                        return false;
+                    }
+
+                    UserCredentials credentials = AddinModule.CurrentInstance.Dispatcher.Invoke(() => loginForm.GetCredentials());
+
+                    // The request goes to the server from the registry settings, whatever ServerName
+                    // the form produced.
+                    await SubmitLoginRequestToServerAsync(new LoginRequest(credentials)).ConfigureAwait(false);
                 }
 
-                UserCredentials credentials = loginForm.GetCredentials();
-
-                // The request goes to the server from the registry settings, whatever ServerName
-                // the form produced.
-                await SubmitLoginRequestToServerAsync(new LoginRequest(credentials)).ConfigureAwait(false);
+                return true;
             }
-
-            return true;
+            finally
+            {
+                AddinModule.CurrentInstance.Dispatcher.Invoke(loginForm.Dispose);
+            }
         }
 
         private static void ResetSessionManager()

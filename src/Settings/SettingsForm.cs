@@ -153,6 +153,12 @@ namespace BellaTro.Ribbon.Settings
             {
                 ValidateServerAddress(this.serverAddressTextBox.Text);
             }
+            else
+            {
+                // An address checked earlier in the dialog (Forget login credentials) is dropped,
+                // so the default server is saved.
+                this.CustomServer = null;
+            }
 
             // With the custom server unchecked, the checkbox handler has already hidden the label,
             // so the dialog closes without probing.

@@ -38,17 +38,20 @@ namespace BellaTro.Ribbon.WorkbookAnalysis
 
             while (!IsLoggedIn())
             {
-                var result = loginForm.ShowDialog(
-                    new Win32Window(new IntPtr(AddinModule.CurrentInstance.ExcelApp.Hwnd)));
+                // ConfigureAwait(false) below can resume off the UI thread, so the dialog, its
+                // fields and Excel are used through the dispatcher.
+                var result = AddinModule.CurrentInstance.Dispatcher.Invoke(() => loginForm.ShowDialog(
+                    new Win32Window(new IntPtr(AddinModule.CurrentInstance.ExcelApp.Hwnd))));
                 if (result != DialogResult.OK)
                 {
                     break;
                 }
 
-                credentials.Username = loginForm.UsernameField.Text;
-                credentials.Password = loginForm.PasswordField.Text;
-                // ConfigureAwait(false) can resume off the UI thread, and the next ShowDialog then
-                // runs there.
+                AddinModule.CurrentInstance.Dispatcher.Invoke(() =>
+                {
+                    credentials.Username = loginForm.UsernameField.Text;
+                    credentials.Password = loginForm.PasswordField.Text;
+                });
                 await LoginAsync(credentials).ConfigureAwait(false);
             }
 

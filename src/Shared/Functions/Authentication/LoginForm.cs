@@ -269,7 +269,7 @@ namespace BellaTro.Ribbon.Shared.Functions.Authentication
 			this.RegisterLink.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
 			this.RegisterLink.AutoSize = true;
 			this.RegisterLink.Font = new System.Drawing.Font("Lucida Sans", 13F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel, ((byte)(0)));
-			this.RegisterLink.Location = new System.Drawing.Point(640, 817);
+			this.RegisterLink.Location = new System.Drawing.Point(404, 456);
 			this.RegisterLink.Name = "RegisterLink";
 			this.RegisterLink.Size = new System.Drawing.Size(60, 15);
 			this.RegisterLink.TabIndex = 0;

@@ -55,9 +55,13 @@ namespace BellaTro.Ribbon.Shared.Functions.Authentication
                     // as declined.
                     Assert.IsTrue(string.Empty, reply == DialogResult.OK);
                     var credentials = GetCredentials(Form.GetUsername(), Form.GetPassword(), reply);
-                    // A timeout after 60 seconds is reported as declined; Wait wraps connection
-                    // failures in an AggregateException.
-                    Assert.IsTrue("The login is timed out", Connect(credentials).Wait(60000));
+                    // No answer within 60 seconds is reported as declined; the time the user then
+                    // spends in a retry dialog does not count. Wait wraps connection failures in an
+                    // AggregateException.
+                    var responded = new TaskCompletionSource<bool>();
+                    var connect = Connect(credentials, responded);
+                    Assert.IsTrue("The login is timed out", Task.WaitAny(new Task[] { connect, responded.Task }, 60000) >= 0);
+                    connect.Wait();
                 }
                 catch (Exception exception) when (exception is ArgumentException || exception is AggregateException)
                 {
@@ -67,7 +71,7 @@ namespace BellaTro.Ribbon.Shared.Functions.Authentication
             }
         }
 
-        private async Task Connect(IReadOnlyDictionary<string, string> credentials)
+        private async Task Connect(IReadOnlyDictionary<string, string> credentials, TaskCompletionSource<bool> responded)
         {
             // The client is disposed after one request, so each handler can only connect once.
             using (_client)
@@ -84,6 +88,7 @@ namespace BellaTro.Ribbon.Shared.Functions.Authentication
                 {
                     Write(credentials["username"], credentials["password"]);
                 }
+                responded.SetResult(true);
                 CheckResponse(result);
             }
         }

@@ -114,6 +114,10 @@ namespace BellaTro.Ribbon.Tests
             Assert.True(formulas.StopIfTrue);
             Assert.Contains(formats, f => f.Values[1].Value == HighlighterConfigData.Conditions["Formulas SingleReferences"].TrimStart('='));
             Assert.Contains(formats, f => f.Values[1].Value == "A1>100");
+            // The always-true rule has no fill (a palette index, not an RGB colour) and is complete.
+            var activate = Format(formats, HighlighterConfigData.Conditions["Activate"]);
+            Assert.Equal(XLFillPatternValues.None, activate.Style.Fill.PatternType);
+            Assert.True(activate.StopIfTrue);
             Assert.True(_host.Ui(() => _host.Excel.ActiveWindow.DisplayGridlines));
 
             Off();
@@ -139,6 +143,22 @@ namespace BellaTro.Ribbon.Tests
             Assert.Equal(XLBorderStyleValues.Thin, border.Style.Border.LeftBorder);
             Assert.Equal(Color(System.Drawing.Color.FromArgb(139, 177, 201)), border.Style.Border.TopBorderColor.Color.ToArgb().ToString("X8"));
             Assert.DoesNotContain(formats, f => f.Values[1].Value == HighlighterConfigData.Conditions["Formulas Default"].TrimStart('='));
+
+            // A run cancelled while its function formats go in takes them out again.
+            _host.Ui(() =>
+            {
+                var manager = _host.Module.SessionManager.GetOrCreateWorksheetState(_host.Module.SessionManager.CurrentWorksheet).Highlighter;
+                _host.Module.HighlighterShouldCancel = true;
+                try
+                {
+                    new BellaTro.Ribbon.Highlighter.Calculators.FunctionTypeCalculator(manager).AddConditionalFormats();
+                }
+                finally
+                {
+                    _host.Module.HighlighterShouldCancel = false;
+                }
+            });
+            Assert.DoesNotContain(Saved(), f => f.Values[1].Value == HighlighterConfigData.Conditions["FunctionType Lookup Vlookup"].TrimStart('='));
             Off();
         }
 
@@ -209,13 +229,20 @@ namespace BellaTro.Ribbon.Tests
         [Fact]
         public void DataTypeColoursNumbersTextDatesAndCustomFormats()
         {
+            _host.Ui(() =>
+            {
+                // Excel's built-in currency format.
+                var currency = ((Excel.Worksheet)_workbook.ActiveSheet).Range["A8"];
+                currency.Formula = "12.5";
+                currency.NumberFormat = "$#,##0.00";
+            });
             SwitchOn(pane => { Untick(pane, "FormulasCheckBox"); Tick(pane, "DataTypeCheckBox"); });
 
             var formats = Saved();
             Assert.Equal("A6", Ranges(Format(formats, HighlighterConfigData.Conditions["DataType Text"])).Single());
             Assert.Equal("B6", Ranges(Format(formats, HighlighterConfigData.Conditions["DataType Date"])).Single());
             Assert.Equal("B7", Ranges(Format(formats, HighlighterConfigData.Conditions["DataType Custom"])).Single());
-            Assert.Equal(new[] { "A1:B5", "A7" }, Ranges(Format(formats, HighlighterConfigData.Conditions["DataType Number"])));
+            Assert.Equal(new[] { "A1:B5", "A7:A8" }, Ranges(Format(formats, HighlighterConfigData.Conditions["DataType Number"])));
             Off();
         }
 
@@ -359,6 +386,8 @@ namespace BellaTro.Ribbon.Tests
                 Assert.Equal(new[] { "$A$1", "$B$1", "$C$1" }, infix["-"]);
                 Assert.Equal(new[] { "$A$1", "$B$1" }, infix["+"]);
                 Assert.Equal(new[] { "$A$1", "$B$1:$B$2" }, Find("=SUM(A1,MAX(B1:B2))", "Summation")["Sum"]);
+                // A call in a later argument of another function is found too.
+                Assert.Equal(new[] { "$B$1:$B$2" }, Find("=MAX(A1,SUM(B1:B2))", "Summation")["Sum"]);
                 var group = Find("=SUMIFS(C1:C3,B1:B3,1)", "Conditions");
                 Assert.Equal(new[] { "$C$1:$C$3", "$B$1:$B$3" }, group["Sumif(s)"]);
                 Assert.Single(group);

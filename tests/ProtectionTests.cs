@@ -89,9 +89,12 @@ namespace BellaTro.Ribbon.Tests
         [Fact]
         public void TheProtectSheetsTabProtectsPagesAndActivates()
         {
+            const XLSheetProtectionElements allowed = XLSheetProtectionElements.SelectEverything | XLSheetProtectionElements.FormatCells | XLSheetProtectionElements.Sort;
             var workbook = _host.Open("protect.xlsx", wb =>
             {
                 for (int i = 1; i <= 12; i++) wb.AddWorksheet("S" + i);
+                wb.Worksheet("S3").Protection.Protect(allowed);
+                wb.Worksheet("S11").Hide();
             });
             var pane = OpenPane("protectSheets");
             var table = _host.Find<TableLayoutPanel>(pane, "SheetTable");
@@ -102,6 +105,14 @@ namespace BellaTro.Ribbon.Tests
             _host.Ui(() => protect[0].Checked = true);
             var s2 = _host.Ui(() => (Excel.Worksheet)workbook.Worksheets["S2"]);
             Assert.True(_host.Ui(() => s2.ProtectContents));
+            // The page's check for a password leaves what S3's protection allows.
+            var path = System.IO.Path.Combine(_host.Home, "protect-copy.xlsx");
+            _host.Ui(() => workbook.SaveCopyAs(path));
+            Assert.Equal(allowed, new XLWorkbook(path).Worksheet("S3").Protection.AllowedElements);
+            // A cancelled Protect Sheet dialog leaves the sheet protected.
+            _host.Later(() => protect[1].Checked = true);
+            _host.Answer("Protect Sheet", DialogResult.Cancel);
+            _host.WaitUntil(() => _host.Ui(() => s2.ProtectContents && !protect[1].Checked), 20, "S2 to stay protected");
             _host.Later(() => protect[1].Checked = true);
             var dialog = _host.WaitForForm("Protect Sheet");
             _host.Type(dialog, "password", "pw2");
@@ -112,9 +123,13 @@ namespace BellaTro.Ribbon.Tests
 
             _host.Press(pane, "nextButton");
             _host.WaitUntil(() => _host.Ui(() => table.Controls.OfType<Label>().Where(l => l.Visible).Select(l => l.Text).SequenceEqual(new[] { "S11", "S12" })), 20, "the second page");
-            _host.Ui(() => table.Controls.OfType<Label>().First(l => l.Text == "S12").GetType()
+            void ClickName(string name) => _host.Ui(() => table.Controls.OfType<Label>().First(l => l.Text == name).GetType()
                 .GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .Invoke(table.Controls.OfType<Label>().First(l => l.Text == "S12"), new object[] { EventArgs.Empty }));
+                .Invoke(table.Controls.OfType<Label>().First(l => l.Text == name), new object[] { EventArgs.Empty }));
+            // A hidden sheet's name activates nothing.
+            ClickName("S11");
+            Assert.Equal("S1", _host.Ui(() => ((Excel.Worksheet)workbook.ActiveSheet).Name));
+            ClickName("S12");
             Assert.Equal("protect.xlsx/S12", _host.Ui(() => _host.Module.SessionManager.CurrentWorkbook.Name + "/" + _host.Module.SessionManager.CurrentWorksheet.Name));
             _host.Click(Ids.ProtectionManager);
         }

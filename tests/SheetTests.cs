@@ -69,15 +69,24 @@ namespace BellaTro.Ribbon.Tests
             Assert.Equal(10, _host.Image(Ids.Unhide));
         }
 
+        /// <summary>Opens the Sheet Manager and waits for a row (name and panel) per sheet.</summary>
+        private Control SheetManager(int sheets)
+        {
+            // The ribbon button stays hidden, as the designer sets it; its handler opens the pane.
+            void Toggle() => _host.Ui(() => typeof(AddinModule).GetMethod("SheetManagerButton_OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(_host.Module, new object[] { null, null, false }));
+            Toggle();
+            if (!_host.Ui(() => _host.Module.SheetManagerTaskPane.Visible)) Toggle();
+            var table = _host.Ui(() => _host.Module.SheetManagerTaskPane.Controls.Find("SheetTable", true).Single());
+            _host.WaitUntil(() => _host.Ui(() => table.Controls.Count == 2 * sheets), 20, "the sheet rows");
+            return table;
+        }
+
         [Fact]
         public void TheSheetManagerHidesASheet()
         {
             var workbook = _host.Open("manager.xlsx", Hidden);
-            // The ribbon button stays hidden, as the designer sets it; its handler opens the pane.
-            _host.Ui(() => typeof(AddinModule).GetMethod("SheetManagerButton_OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .Invoke(_host.Module, new object[] { null, null, false }));
-            var table = _host.Ui(() => _host.Module.SheetManagerTaskPane.Controls.Find("SheetTable", true).Single());
-            _host.WaitUntil(() => _host.Ui(() => table.Controls.Count == 6), 20, "the sheet rows");
+            var table = SheetManager(3);
 
             _host.Ui(() =>
             {
@@ -93,6 +102,66 @@ namespace BellaTro.Ribbon.Tests
 
             Assert.Equal("r2,r3,r6,c2,c4,Data:Hidden,Hidden:Visible,VeryHidden:VeryHidden", Saved(workbook));
             Assert.Equal("manager.xlsx/Hidden", _host.Ui(() => _host.Module.SessionManager.CurrentWorkbook.Name + "/" + ((Excel.Worksheet)workbook.ActiveSheet).Name));
+        }
+
+        [Fact]
+        public void TheSheetManagerActivatesOnlyAClickedVisibleSheetAndKeepsOneVisible()
+        {
+            var workbook = _host.Open("rows.xlsx", wb =>
+            {
+                wb.AddWorksheet("One");
+                wb.AddWorksheet("Two");
+                wb.AddWorksheet("Away").Hide();
+            });
+            var table = SheetManager(3);
+
+            _host.Ui(() =>
+            {
+                void Click(Control control) => control.GetType().GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(control, new object[] { EventArgs.Empty });
+                // Neither the table around the rows nor a hidden sheet's name activates a sheet.
+                Click(table);
+                Click(table.Controls.OfType<Label>().Single(l => l.Text == "Away"));
+                Assert.Equal("One", ((Excel.Worksheet)workbook.ActiveSheet).Name);
+                // Two is hidden; hiding One, the last visible sheet, is refused.
+                ((RadioButton)table.Controls.OfType<Panel>().ToList()[1].Controls[1]).Checked = true;
+                ((RadioButton)table.Controls.OfType<Panel>().ToList()[0].Controls[1]).Checked = true;
+                Assert.True(((RadioButton)table.Controls.OfType<Panel>().ToList()[0].Controls[0]).Checked);
+            });
+
+            Assert.Equal("One:Visible,Two:Hidden,Away:Hidden", string.Join(",", _host.Ui(() =>
+                workbook.Worksheets.Cast<Excel.Worksheet>().Select(w => w.Name + ":" + (w.Visible == Excel.XlSheetVisibility.xlSheetVisible ? "Visible" : "Hidden")).ToList())));
+        }
+
+        [Fact]
+        public void TheSheetManagersProtectionRowsShowAPasswordAndKeepWhatAProtectionAllows()
+        {
+            const XLSheetProtectionElements allowed = XLSheetProtectionElements.SelectEverything | XLSheetProtectionElements.FormatCells | XLSheetProtectionElements.Sort;
+            var workbook = _host.Open("guarded.xlsx", wb =>
+            {
+                wb.AddWorksheet("Open").Protection.Protect(allowed);
+                wb.AddWorksheet("Secret").Protect("pw");
+            });
+            var table = SheetManager(2);
+
+            _host.Ui(() =>
+            {
+                ((Button)_host.Module.SheetManagerTaskPane.Controls.Find("SheetProtectionButton", true).Single()).PerformClick();
+                var rows = table.Controls.OfType<Panel>().ToList();
+                Assert.True(((RadioButton)rows[0].Controls[1]).Checked && !((CheckBox)rows[0].Controls[2]).Checked);
+                Assert.True(((RadioButton)rows[1].Controls[1]).Checked && ((CheckBox)rows[1].Controls[2]).Checked);
+            });
+            // A cancelled Protect Sheet dialog leaves the sheet protected as it was.
+            _host.Later(() => ((CheckBox)table.Controls.OfType<Panel>().First().Controls[2]).Checked = true);
+            _host.Answer("Protect Sheet", DialogResult.Cancel);
+            _host.WaitUntil(() => _host.Ui(() => ((Excel.Worksheet)workbook.Worksheets["Open"]).ProtectContents), 20, "Open to stay protected");
+
+            var path = Path.Combine(_host.Home, "guarded-copy.xlsx");
+            _host.Ui(() => workbook.SaveCopyAs(path));
+            var saved = new XLWorkbook(path);
+            Assert.True(saved.Worksheet("Open").Protection.IsProtected);
+            Assert.Equal(allowed, saved.Worksheet("Open").Protection.AllowedElements);
+            Assert.True(saved.Worksheet("Secret").Protection.IsPasswordProtected);
         }
 
         [Fact]

@@ -40,7 +40,7 @@ namespace BellaTro.Ribbon.Highlighter
             Action<FormatCondition> applyAddin = condition =>
             {
                 condition.Borders.LineStyle = borderLineStyle;
-                condition.Interior.Color = interiorColorIndex;
+                condition.Interior.ColorIndex = interiorColorIndex;
             };
 
             Add(applyAddin, formula, range, stopIfTrue);
@@ -177,7 +177,7 @@ namespace BellaTro.Ribbon.Highlighter
                 Type.Missing,
                 Type.Missing,
                 Type.Missing);
-            condition.Interior.Color = interiorColorIndex;
+            condition.Interior.ColorIndex = interiorColorIndex;
             condition.SetFirstPriority();
             condition.StopIfTrue = false;
         }

@@ -113,9 +113,13 @@ namespace BellaTro.Ribbon.Highlighter
                 AddinModule.CurrentInstance.HighlighterIsCalculating = true;
 
                 // ContinueWith with no options runs whether Calculate finished or threw, so
-                // HighlighterIsCalculating is cleared either way.
+                // HighlighterIsCalculating is cleared either way; an error is logged.
                 Task.Run(() => Calculate())
-                    .ContinueWith((task) => FinishOrRecalculate());
+                    .ContinueWith((task) =>
+                    {
+                        if (task.IsFaulted) MyLogger.Error(task.Exception, "HighlighterManager.Calculate " + task.Exception?.InnerException?.Message);
+                        FinishOrRecalculate();
+                    });
             }
         }
 

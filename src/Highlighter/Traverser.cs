@@ -38,8 +38,7 @@ namespace BellaTro.Ribbon.Highlighter
             ParseTreeNodeList siblings = null)
         {
             // Siblings to the right are visited by recursion. The loop then goes down only through
-            // the first child, using that child's own children as the sibling list for the next
-            // pass.
+            // the first child, with the node's children as the sibling list for the next pass.
             while (true)
             {
                 if (node == null)
@@ -75,8 +74,8 @@ namespace BellaTro.Ribbon.Highlighter
                 if (conditionMet || node.ChildNodes.Count == 0)
                     return;
 
-                node = node.ChildNodes[0];
                 siblings = node.ChildNodes;
+                node = node.ChildNodes[0];
             }
 
         }

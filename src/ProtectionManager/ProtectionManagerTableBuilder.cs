@@ -219,7 +219,11 @@ namespace BellaTro.Ribbon.ProtectionManager
 
             void _sheetLabel_Click(object sender, System.EventArgs e)
             {
-                Sheet.Activate();
+                // Excel refuses to activate a hidden sheet.
+                if (Sheet.Visible == Microsoft.Office.Interop.Excel.XlSheetVisibility.xlSheetVisible)
+                {
+                    Sheet.Activate();
+                }
             }
 
             CheckBox _protectionCheckBox;

@@ -213,7 +213,9 @@ namespace BellaTro.Ribbon.ProtectionManager
                     if (sheetHasPassword)
                     {
                         // To be able to unprotect the sheet itself, the user will first
-                        // have to unprotect the sheet through the Protect Sheets tab.
+                        // have to unprotect the sheet through the Protect Sheets tab. The
+                        // highlight stays, and so does the box.
+                        highlightUnlockedCells.Checked = true;
                         return;
                     }
                     else if (sheetIsProtected)

@@ -24,11 +24,12 @@ namespace BellaTro.Ribbon.ProtectionManager
                 return false;
             }
             // Probes for a password by unprotecting with an empty one. If that works, the sheet
-            // had no password and is protected again without one, so the call leaves the sheet
-            // briefly unprotected.
+            // had no password and is protected again without one, allowing what it allowed, so the
+            // call leaves the sheet briefly unprotected.
+            var protectAgain = sheet.CaptureProtectionOptions();
             if (Unprotect(sheet, ""))
             {
-                Protect(sheet);
+                protectAgain();
 
                 return false;
             }
@@ -42,27 +43,37 @@ namespace BellaTro.Ribbon.ProtectionManager
         }
 
         /// <summary>
-        /// With no password given, Excel's own Protect Sheet dialog asks the user. The dialog acts
-        /// on the active sheet, so the target is made visible and activated, and the previous sheet
-        /// and visibility are restored afterwards. The flag is raised only for the duration of that
-        /// switch.
+        /// With no password given, Excel's own Protect Sheet dialog asks the user; a cancelled
+        /// dialog protects the sheet again as it was. The dialog acts on the active sheet,
+        /// so the target is made visible and activated, and the previous sheet and visibility are
+        /// restored afterwards, even when Excel refuses a step. The flag is raised only for the
+        /// duration of that switch.
         /// </summary>
         public void PasswordProtect(Worksheet sheet, string password = null)
         {
+            var protectAgain = sheet.CaptureProtectionOptions();
             sheet.Unprotect();
             if (password == null)
             {
                 AddinModule.CurrentInstance.ProtectionManagerIsTemporarilySwitchingForPasswordProtection = true;
                 var currentSheet = AddinModule.CurrentInstance.SessionManager.CurrentWorksheet;
                 var tmp = sheet.Visible;
-                sheet.Visible = XlSheetVisibility.xlSheetVisible;
-                sheet.Activate();
+                try
+                {
+                    sheet.Visible = XlSheetVisibility.xlSheetVisible;
+                    sheet.Activate();
 
-                AddinModule.CurrentInstance.ExcelApp.Dialogs[XlBuiltInDialog.xlDialogProtectDocument].Show();
-
-                currentSheet.Activate();
-                sheet.Visible = tmp;
-                AddinModule.CurrentInstance.ProtectionManagerIsTemporarilySwitchingForPasswordProtection = false;
+                    if (!AddinModule.CurrentInstance.ExcelApp.Dialogs[XlBuiltInDialog.xlDialogProtectDocument].Show())
+                    {
+                        protectAgain();
+                    }
+                }
+                finally
+                {
+                    currentSheet.Activate();
+                    AddinModule.CurrentInstance.ProtectionManagerIsTemporarilySwitchingForPasswordProtection = false;
+                    sheet.Visible = tmp;
+                }
             }
             else sheet.Protect(Password: password);
         }
@@ -144,11 +155,11 @@ namespace BellaTro.Ribbon.ProtectionManager
         public bool IsUnlockedCellsHighlighterEnabled(Worksheet sheet)
         {
             // The highlighter is recognised by its formula text, searched across the conditions of
-            // the whole sheet.
+            // the whole sheet. Colour scales, data bars and icon sets are no FormatCondition.
             var formatConditions = sheet.Cells.FormatConditions;
-            foreach (FormatCondition formatCondition in formatConditions)
+            foreach (object formatCondition in formatConditions)
             {
-                if (formatCondition.Formula1 == HighlighterConfigData.Conditions["ProtectionManager UnlockedCells"])
+                if ((formatCondition as FormatCondition)?.Formula1 == HighlighterConfigData.Conditions["ProtectionManager UnlockedCells"])
                 {
                     return true;
                 }

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Microsoft.Office.Interop.Excel;
+using BellaTro.Ribbon.ExtensionMethods;
 using Label = System.Windows.Forms.Label;
 using CheckBox = System.Windows.Forms.CheckBox;
 using Font = System.Drawing.Font;
@@ -42,12 +43,12 @@ namespace BellaTro.Ribbon.SheetManager
 
         /// <summary>
         /// Rebuilds every item from the workbook's current Sheets collection, each with new
-        /// controls, so added, removed or renamed sheets appear.
+        /// controls, so added, removed or renamed sheets appear. Chart sheets get no row.
         /// </summary>
         private void BuildModel()
         {
             _listItems.Clear();
-            foreach (Worksheet sheet in _workbook.Sheets.Cast<Worksheet>())
+            foreach (Worksheet sheet in _workbook.Sheets.OfType<Worksheet>())
             {
                 _listItems.Add(new WorksheetListItem(sheet, _workbook, _tableLayoutPanel));
             }
@@ -200,7 +201,8 @@ namespace BellaTro.Ribbon.SheetManager
                 _label.Click += TableLayoutPanel_Click;
                 _tableLayoutPanel.Controls.Add(_label);
                 _tableLayoutPanel.Controls.Add(_visibilityPanel);
-                _tableLayoutPanel.Click += TableLayoutPanel_Click;
+                // The row's own panel, not the shared table, so a click activates this sheet only.
+                _visibilityPanel.Click += TableLayoutPanel_Click;
                 UpdateVisibilityControlsState();
             }
 
@@ -219,8 +221,15 @@ namespace BellaTro.Ribbon.SheetManager
 
                 if (button.Checked)
                 {
-                    // Hide the GUI sheet.
-                    _sheet.Visible = XlSheetVisibility.xlSheetHidden;
+                    // Hide the GUI sheet. Excel refuses to hide the last visible sheet; the update
+                    // below then shows it visible again.
+                    try
+                    {
+                        _sheet.Visible = XlSheetVisibility.xlSheetHidden;
+                    }
+                    catch
+                    {
+                    }
                     UpdateVisibilityControlsState();
                 }
             }
@@ -233,12 +242,17 @@ namespace BellaTro.Ribbon.SheetManager
                 {
                     // Select the protect GUI sheet with password radio button.
                     // Remove protection so we can pass a password.
+                    var protectAgain = _sheet.CaptureProtectionOptions();
                     _sheet.Unprotect("");
 
                     // Excel's built-in dialog waits for the user, so the state update below reads
-                    // the protection the user chose there.
+                    // the protection the user chose there. A cancelled dialog leaves the sheet
+                    // protected as it was.
                     var dialog = AddinModule.CurrentInstance.ExcelApp.Dialogs[XlBuiltInDialog.xlDialogProtectDocument];
-                    dialog.Show();
+                    if (!dialog.Show())
+                    {
+                        protectAgain();
+                    }
                 }
                 else
                 {
@@ -276,6 +290,8 @@ namespace BellaTro.Ribbon.SheetManager
             /// <param name="e"></param>
             private void TableLayoutPanel_Click(object sender, EventArgs e)
             {
+                // Excel refuses to activate a hidden sheet.
+                if (_sheet.Visible != XlSheetVisibility.xlSheetVisible) return;
                 // Update the GUI sheet so it is the current and active selected sheet
                 _sheet.Activate();
                 // Reopening the visibility panel rebuilds every row, so the bold label follows the
@@ -327,15 +343,19 @@ namespace BellaTro.Ribbon.SheetManager
                     // sheet without a password.
                     try
                     {
-                        // Success means no password was needed, and Protect() then reapplies
-                        // protection with its default arguments. Any exception leaves the password
-                        // box checked.
+                        // Success means no password was needed, and protection is then reapplied
+                        // allowing what it allowed before. Any exception leaves the password box
+                        // checked.
+                        var protectAgain = _sheet.CaptureProtectionOptions();
                         _sheet.Unprotect("");
-                        _sheet.Protect();
+                        protectAgain();
                     }
                     catch
                     {
+                        // Checked without its handler, which would ask to protect the sheet anew.
+                        _passwordProtectedCheckBox.CheckedChanged -= PasswordProtectedCheckBox_CheckedChanged;
                         _passwordProtectedCheckBox.Checked = true;
+                        _passwordProtectedCheckBox.CheckedChanged += PasswordProtectedCheckBox_CheckedChanged;
                     }
                 }
             }

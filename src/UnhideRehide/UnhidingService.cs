@@ -73,19 +73,19 @@ namespace BellaTro.Ribbon.UnhideRehide
 
         private void RehideSheets(Workbook workbook)
         {
-            // Sheets deleted while unhidden are skipped by matching names; a sheet renamed
-            // meanwhile is also skipped.
-            var allWorksheetNames = workbook.Worksheets.Cast<Worksheet>().Select(x => x.Name).ToArray();
+            // Sheets deleted while unhidden are skipped. They are matched as objects, as a deleted
+            // sheet's name can no longer be read.
+            var allWorksheets = workbook.Worksheets.Cast<Worksheet>().ToArray();
             foreach (var worksheet in _hiddenObjects[workbook].HiddenSheets)
             {
-                if (allWorksheetNames.Any(x => x == worksheet.Name))
+                if (allWorksheets.Contains(worksheet))
                 {
                     worksheet.Visible = XlSheetVisibility.xlSheetHidden;
                 }
             }
             foreach (var worksheet in _hiddenObjects[workbook].VeryHiddenSheets)
             {
-                if (allWorksheetNames.Any(x => x == worksheet.Name))
+                if (allWorksheets.Contains(worksheet))
                 {
                     worksheet.Visible = XlSheetVisibility.xlSheetVeryHidden;
                 }

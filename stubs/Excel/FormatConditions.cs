@@ -109,13 +109,28 @@ namespace Microsoft.Office.Interop.Excel
             _condition = condition;
         }
 
+        /// <summary>An RGB colour (a System.Drawing.Color here); Excel refuses a palette index such as xlColorIndexNone.</summary>
         public object Color
         {
             set
             {
+                if (!(value is System.Drawing.Color color))
+                    throw new System.Runtime.InteropServices.COMException("Unable to set the Color property of the Interior class");
                 var fill = _condition.Xl.Style.Fill;
-                fill.PatternType = value is System.Drawing.Color ? XLFillPatternValues.Solid : XLFillPatternValues.None;
-                fill.BackgroundColor = FormatCondition.ToXl(value);
+                fill.PatternType = XLFillPatternValues.Solid;
+                fill.BackgroundColor = XLColor.FromColor(color);
+            }
+        }
+
+        /// <summary>A colour of Excel's palette, or xlColorIndexNone for no fill.</summary>
+        public object ColorIndex
+        {
+            set
+            {
+                var fill = _condition.Xl.Style.Fill;
+                bool none = Equals(value, XlColorIndex.xlColorIndexNone);
+                fill.PatternType = none ? XLFillPatternValues.None : XLFillPatternValues.Solid;
+                fill.BackgroundColor = none ? XLColor.NoColor : XLColor.FromIndex(Convert.ToInt32(value));
             }
         }
     }

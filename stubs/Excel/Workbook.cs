@@ -211,11 +211,37 @@ namespace Microsoft.Office.Interop.Excel
             Workbook.SetActiveSheet(this);
         }
 
-        public void Protect(object Password = null)
+        /// <summary>What the sheet's protection allows; like Excel, it keeps the options after Unprotect.</summary>
+        public Protection Protection => new Protection(Xl.Protection);
+
+        public bool ProtectDrawingObjects => ProtectContents && !Xl.Protection.AllowedElements.HasFlag(XLSheetProtectionElements.EditObjects);
+
+        public bool ProtectScenarios => ProtectContents && !Xl.Protection.AllowedElements.HasFlag(XLSheetProtectionElements.EditScenarios);
+
+        /// <summary>
+        /// As in Excel, an argument left out protects drawing objects and scenarios and allows none of
+        /// the rest; cells stay selectable.
+        /// </summary>
+        public void Protect(object Password = null, object DrawingObjects = null, object Contents = null, object Scenarios = null,
+            object UserInterfaceOnly = null, object AllowFormattingCells = null, object AllowFormattingColumns = null,
+            object AllowFormattingRows = null, object AllowInsertingColumns = null, object AllowInsertingRows = null,
+            object AllowInsertingHyperlinks = null, object AllowDeletingColumns = null, object AllowDeletingRows = null,
+            object AllowSorting = null, object AllowFiltering = null, object AllowUsingPivotTables = null)
         {
             if (Xl.Protection.IsProtected) return;
+            XLSheetProtectionElements If(object argument, bool value, XLSheetProtectionElements element) =>
+                argument is bool given && given == value ? element : XLSheetProtectionElements.None;
+            var allowed = XLSheetProtectionElements.SelectEverything
+                | If(DrawingObjects, false, XLSheetProtectionElements.EditObjects) | If(Scenarios, false, XLSheetProtectionElements.EditScenarios)
+                | If(AllowFormattingCells, true, XLSheetProtectionElements.FormatCells) | If(AllowFormattingColumns, true, XLSheetProtectionElements.FormatColumns)
+                | If(AllowFormattingRows, true, XLSheetProtectionElements.FormatRows) | If(AllowInsertingColumns, true, XLSheetProtectionElements.InsertColumns)
+                | If(AllowInsertingRows, true, XLSheetProtectionElements.InsertRows) | If(AllowInsertingHyperlinks, true, XLSheetProtectionElements.InsertHyperlinks)
+                | If(AllowDeletingColumns, true, XLSheetProtectionElements.DeleteColumns) | If(AllowDeletingRows, true, XLSheetProtectionElements.DeleteRows)
+                | If(AllowSorting, true, XLSheetProtectionElements.Sort) | If(AllowFiltering, true, XLSheetProtectionElements.AutoFilter)
+                | If(AllowUsingPivotTables, true, XLSheetProtectionElements.PivotTables);
             var password = Password as string;
-            if (string.IsNullOrEmpty(password)) Xl.Protect(); else Xl.Protect(password);
+            if (string.IsNullOrEmpty(password)) Xl.Protection.Protect(allowed);
+            else Xl.Protection.Protect(password, XLProtectionAlgorithm.DefaultProtectionAlgorithm, allowed);
         }
 
         /// <summary>
@@ -240,5 +266,28 @@ namespace Microsoft.Office.Interop.Excel
                 throw new COMException("The password you supplied is not correct. Verify that the CAPS LOCK key is off and be sure to use the correct capitalization.");
             }
         }
+    }
+
+    /// <summary>What a sheet's protection allows besides selecting cells.</summary>
+    public class Protection
+    {
+        private readonly IXLSheetProtection _xl;
+
+        internal Protection(IXLSheetProtection xl)
+        {
+            _xl = xl;
+        }
+
+        public bool AllowFormattingCells => _xl.AllowedElements.HasFlag(XLSheetProtectionElements.FormatCells);
+        public bool AllowFormattingColumns => _xl.AllowedElements.HasFlag(XLSheetProtectionElements.FormatColumns);
+        public bool AllowFormattingRows => _xl.AllowedElements.HasFlag(XLSheetProtectionElements.FormatRows);
+        public bool AllowInsertingColumns => _xl.AllowedElements.HasFlag(XLSheetProtectionElements.InsertColumns);
+        public bool AllowInsertingRows => _xl.AllowedElements.HasFlag(XLSheetProtectionElements.InsertRows);
+        public bool AllowInsertingHyperlinks => _xl.AllowedElements.HasFlag(XLSheetProtectionElements.InsertHyperlinks);
+        public bool AllowDeletingColumns => _xl.AllowedElements.HasFlag(XLSheetProtectionElements.DeleteColumns);
+        public bool AllowDeletingRows => _xl.AllowedElements.HasFlag(XLSheetProtectionElements.DeleteRows);
+        public bool AllowSorting => _xl.AllowedElements.HasFlag(XLSheetProtectionElements.Sort);
+        public bool AllowFiltering => _xl.AllowedElements.HasFlag(XLSheetProtectionElements.AutoFilter);
+        public bool AllowUsingPivotTables => _xl.AllowedElements.HasFlag(XLSheetProtectionElements.PivotTables);
     }
 }

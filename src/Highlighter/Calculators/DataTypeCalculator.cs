@@ -31,7 +31,7 @@ namespace BellaTro.Ribbon.Highlighter.Calculators
         private readonly Dictionary<string, string> _numberFormats = new Dictionary<string, string>
                                                                      {
                                                                          { "Number", "0.00" },
-                                                                         { "Currency", "$#.##0.00" },
+                                                                         { "Currency", "$#,##0.00" },
                                                                          { "Accounting", "_($* #,##0.00_);_($* (#,##0.00);_($* \"\"-\"\"??);(@_)" },
                                                                          { "Percentage", "0.00%" },
                                                                          { "Fraction", "# ?/?" },

@@ -90,7 +90,7 @@ namespace BellaTro.Ribbon.Highlighter.Calculators
 
             // Cancellation is checked only after the formats are added, so this removes them
             // again. The list has to name every key used in the switch above, or a cancelled run
-            // leaves some formats behind.
+            // leaves some formats behind. The formats are found by the keys' condition formulas.
             if (AddinModule.CurrentInstance.HighlighterShouldCancel)
             {
                 ConditionalFormats.DeleteByConditions(new List<string>
@@ -112,7 +112,7 @@ namespace BellaTro.Ribbon.Highlighter.Calculators
                     "FunctionType Conditions Countif(s)",
                     "FunctionType Conditions Sumif(s)",
                     "FunctionType Conditions If"
-                });
+                }.ConvertAll(key => HighlighterConfigData.Conditions[key]));
             }
         }
 

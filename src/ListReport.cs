@@ -22,6 +22,8 @@ namespace BellaTro.Ribbon {
         public async Task<string> CreateAsync() {
             using (var client = new HttpClient()) {
                 var response = await client.GetAsync(GetUrl());
+                // An error reply (an expired token, say) throws with its status; it is no report.
+                response.EnsureSuccessStatusCode();
                 var responseString = await response.Content.ReadAsByteArrayAsync();
                 var fileName = System.IO.Path.GetFileName(response.Content.Headers.ContentDisposition.FileName.Trim('"'));
                 var reportPath = IO.SaveBytesToFile(fileName, responseString);

@@ -31,12 +31,17 @@ namespace BellaTro.Ribbon {
         public void Download(PdfReportMode mode, Excel.Workbook workbook) {
             _workbook = workbook;
             IsDownloading = true;
-            Task.Run(() => GeneratePdf(mode)).Wait(60000);
+            // Waits for the whole download; its error reaches the caller, and the downloader is free again.
+            try {
+                Task.Run(() => GeneratePdf(mode)).Wait(60000);
+            } finally {
+                IsDownloading = false;
+            }
         }
 
         public event PdfReadyHandler PdfReady;
 
-        private async void GeneratePdf(PdfReportMode mode) {
+        private async Task GeneratePdf(PdfReportMode mode) {
             var workbookState = _sessionManager.GetOrCreateWorkbookState(_workbook);
             var workbookId = workbookState.Id;
 

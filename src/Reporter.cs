@@ -31,13 +31,17 @@ namespace BellaTro.Ribbon {
 
             if (result == DialogResult.OK) {
                 _loadingIndication.Start(_ribbonButton, "Downloading…");
-                var workbookState = _sessionManager.GetOrCreateWorkbookState(_workbook);
-                var workbookId = workbookState.Id;
+                // The indication stops also when the download throws.
+                try {
+                    var workbookState = _sessionManager.GetOrCreateWorkbookState(_workbook);
+                    var workbookId = workbookState.Id;
 
-                var report = new ListReport(mode, workbookId);
-                var reportPath = await report.CreateAsync();
-                if (File.Exists(reportPath)) { _startService.StartProcess(reportPath); }
-                _loadingIndication.Stop();
+                    var report = new ListReport(mode, workbookId);
+                    var reportPath = await report.CreateAsync();
+                    if (File.Exists(reportPath)) { _startService.StartProcess(reportPath); }
+                } finally {
+                    _loadingIndication.Stop();
+                }
                 return true;
             }
 

@@ -31,8 +31,11 @@ namespace BellaTro.Ribbon
             System.IntPtr excelAppHwnd = (System.IntPtr) AddinModule.CurrentInstance.ExcelApp.Hwnd;
             var myWindow = new MyWinApiWindow(excelAppHwnd);
 
-            WarningForm form = new WarningForm();
-            var result = form.ShowDialog(myWindow);
+            DialogResult result;
+            using (WarningForm form = new WarningForm())
+            {
+                result = form.ShowDialog(myWindow);
+            }
             if (result == DialogResult.OK)
             {
                 _loadingIndication.Start(_ribbonButton, "Downloading…");
@@ -46,14 +49,15 @@ namespace BellaTro.Ribbon
         }
 
         /// <summary>
-        /// Runs after the download finishes; it stops the indicator and then starts whatever open
-        /// action the handler last stored.
+        /// Runs after the download finishes; it stops the indicator and then, after a successful
+        /// download, starts the open action the handler stored for it.
         /// </summary>
         private void ShowWorkbook(object sender, RunWorkerCompletedEventArgs e)
         {
             _loadingIndication.Stop();
-            // If no download has set an open action yet, this runs whatever action was stored
-            // before, so a failed download can reopen an older file.
+            // A failed or cancelled download opens nothing: the stored action would be an older
+            // file's.
+            if (e.Error != null || e.Cancelled || !(e.Result is bool success && success)) return;
             Task.Run(() => Shared.Functions.SessionController.StartProcessAction());
         }
     }

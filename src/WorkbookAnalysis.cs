@@ -26,8 +26,10 @@ namespace BellaTro.Ribbon
         {
             _sessionManager = sessionManager;
             _user = user;
-            var settings = new RibbonRegistrySettings();
-            _url = settings.GetServer();
+            using (var settings = new RibbonRegistrySettings())
+            {
+                _url = settings.GetServer();
+            }
         }
 
         public async Task<bool> SucceededAsync(Workbook workbook)
@@ -68,8 +70,9 @@ namespace BellaTro.Ribbon
                     var response = await client.GetAsync(urlBuilder.ToString()).ConfigureAwait(true);
                     var responseString = await response.Content.ReadAsStringAsync().ConfigureAwait(true);
 
-                    // If the result is 0 the analysis is still ongoing, otherwise it has finished
-                    result = !"0".Equals(responseString) ? responseString : string.Empty;
+                    // If the result is 0 the analysis is still ongoing, otherwise it has finished. An
+                    // error reply says nothing of the analysis, so polling goes on.
+                    result = response.IsSuccessStatusCode && !"0".Equals(responseString) ? responseString : string.Empty;
                 }
                 await Task.Delay(PollingDelay).ConfigureAwait(true);
             }
@@ -126,24 +129,26 @@ namespace BellaTro.Ribbon
             {
                 client.DefaultRequestHeaders.Add("Authorization", $"Bearer {_user.Token}");
 
-                // Reads _path, which TryUploadAsync fills and saves before calling this.
-                var requestData = GetRequestData(workbook, _path);
-
-                var urlBuilder = new UriBuilder(_url)
+                // Reads _path, which TryUploadAsync fills and saves before calling this. Disposing
+                // the content closes the file, so TryUploadAsync can delete it.
+                using (var requestData = GetRequestData(workbook, _path))
                 {
-                    Path = "/api/workbooks"
-                };
+                    var urlBuilder = new UriBuilder(_url)
+                    {
+                        Path = "/api/workbooks"
+                    };
 
-                var responseMessage = await client.PostAsync(urlBuilder.ToString(), requestData).ConfigureAwait(true);
-                var responseString = await responseMessage.Content.ReadAsStringAsync().ConfigureAwait(true);
-                var result = JObject.Parse(responseString);
+                    var responseMessage = await client.PostAsync(urlBuilder.ToString(), requestData).ConfigureAwait(true);
+                    var responseString = await responseMessage.Content.ReadAsStringAsync().ConfigureAwait(true);
+                    var result = JObject.Parse(responseString);
 
 
-                var sessionManager = AddinModule.CurrentInstance._sessionManager;
-                var sessionWorkbook = sessionManager.GetOrCreateWorkbookState(workbook);
-                // SucceededAsync polls with this id; a response without "id" makes this line
-                // throw.
-                sessionWorkbook.Id = result.GetValue("id").ToString();
+                    var sessionManager = AddinModule.CurrentInstance._sessionManager;
+                    var sessionWorkbook = sessionManager.GetOrCreateWorkbookState(workbook);
+                    // SucceededAsync polls with this id; a response without "id" makes this line
+                    // throw.
+                    sessionWorkbook.Id = result.GetValue("id").ToString();
+                }
             }
         }
 

@@ -75,6 +75,7 @@ namespace BellaTro.Ribbon.Analysis
                     var userIsLoggedIn = await client.AddAuthorizationHeaderAsync().ConfigureAwait(false);
                     if (!userIsLoggedIn)
                     {
+                        AddinModule.CurrentInstance.Dispatcher.Invoke(() => AddinModule.CurrentInstance.ExcelApp.StatusBar = "Ready");
                         return WorkbookStatus.Failed;
                     }
                     string url = new UriBuilder(GetBaseUrl()) { Path = "/api/workbooks/" + id + "/status" }.ToString();

@@ -30,6 +30,8 @@ namespace BellaTro.Ribbon.ButtonFunctions
             using (var client = new HttpClient())
             {
                 var response = await client.GetAsync(GetUrl()).ConfigureAwait(false);
+                // An error reply (an expired token, say) throws with its status; it is no report.
+                response.EnsureSuccessStatusCode();
 
                 var responseString = await response.Content
                                                    .ReadAsByteArrayAsync()

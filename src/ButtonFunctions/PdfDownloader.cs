@@ -68,6 +68,8 @@ namespace BellaTro.Ribbon.ButtonFunctions
 
 				if (!Regex.Match(response.Content.Headers.ContentType.MediaType, "pdf$").Success)
 				{
+					IsDownloading = false;
+					_workbook = null;
 					return false;
 				}
 

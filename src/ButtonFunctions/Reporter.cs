@@ -29,23 +29,32 @@ namespace BellaTro.Ribbon.ButtonFunctions
             var excelHandle = new IntPtr(AddinModule.CurrentInstance.ExcelApp.Hwnd);
             var excelWindow = new MyWinApiWindow(excelHandle);
 
-            var warningForm = new WarningForm();
-		    var result = warningForm.ShowDialog(excelWindow);
+            System.Windows.Forms.DialogResult result;
+            using (var warningForm = new WarningForm())
+            {
+                result = warningForm.ShowDialog(excelWindow);
+            }
 		    if (result != System.Windows.Forms.DialogResult.OK) return false;
 
             _loadingIndication.Start(_ribbonButton, "Downloading…");
 
-            var workbookState = _sessionManager.GetOrCreateWorkbookState(_workbook);
-			var workbookId = workbookState.Id;
+            // The indication stops also when the download throws.
+            try
+            {
+                var workbookState = _sessionManager.GetOrCreateWorkbookState(_workbook);
+                var workbookId = workbookState.Id;
 
-			var report = new ListReport(mode, workbookId);
-			var reportPath = await report.CreateAsync().ConfigureAwait(false);
-			if (System.IO.File.Exists(reportPath))
-			{
-				System.Diagnostics.Process.Start(reportPath);
-			}
-
-            _loadingIndication.Stop();
+                var report = new ListReport(mode, workbookId);
+                var reportPath = await report.CreateAsync().ConfigureAwait(false);
+                if (System.IO.File.Exists(reportPath))
+                {
+                    System.Diagnostics.Process.Start(reportPath);
+                }
+            }
+            finally
+            {
+                _loadingIndication.Stop();
+            }
 
             return true;
 		}

@@ -32,6 +32,8 @@ namespace BellaTro.Ribbon.Common
             if (IsLoading())
             {
                 MyLogger.Warn($"Should not start loading {ribbonButton.Caption} when {_ribbonButton.Caption} has not yet finished!");
+                // The earlier button gets its own look back, and its timer stops.
+                Stop();
             }
 
             _ribbonButton = ribbonButton;

@@ -39,8 +39,11 @@ namespace BellaTro.Ribbon.Reports
         {
             MyLogger.Trace($"RequestListReportAsync ribbonButton={ribbonButton}, mode={mode}");
 
-            var warningForm = new WarningForm();
-            var result = warningForm.ShowDialog(AddinModule.Win32WindowInstance);
+            DialogResult result;
+            using (var warningForm = new WarningForm())
+            {
+                result = warningForm.ShowDialog(AddinModule.Win32WindowInstance);
+            }
             if (result != DialogResult.OK)
             {
                 return false;
@@ -66,9 +69,10 @@ namespace BellaTro.Ribbon.Reports
                 return false;
             }
 
-            // Keeps only the file name from the server-supplied value, so no directory part can
-            // steer the write outside My Documents. A null name also ends up here.
-            var fileName = Path.GetFileName(response.FileName);
+            // Keeps only the file name from the server-supplied value, without the quotes a server
+            // may put around it, so no directory part can steer the write outside My Documents. A
+            // null name also ends up here.
+            var fileName = Path.GetFileName(response.FileName?.Trim('"'));
             if (string.IsNullOrEmpty(fileName))
             {
                 MyLogger.Error("ExcelReportFetcher: response has no usable file name");

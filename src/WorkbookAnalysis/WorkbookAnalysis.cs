@@ -22,7 +22,10 @@ namespace BellaTro.Ribbon.WorkbookAnalysis
         {
             _sessionManager = sessionManager;
             _user = user;
-            _url = new RibbonRegistrySettings().GetServer();
+            using (var settings = new RibbonRegistrySettings())
+            {
+                _url = settings.GetServer();
+            }
         }
 
         /// <summary>
@@ -52,9 +55,9 @@ namespace BellaTro.Ribbon.WorkbookAnalysis
 
                     var response = await client.GetAsync(url).ConfigureAwait(false);
                     var responseString = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
-                    // "0" means still running; any other body, including an error body, ends the
-                    // loop.
-                    result = responseString != @"0" ? responseString : string.Empty;
+                    // "0" means still running; any other body ends the loop. An error reply says
+                    // nothing of the analysis, so polling goes on.
+                    result = response.IsSuccessStatusCode && responseString != @"0" ? responseString : string.Empty;
                 }
 
                 await Task.Delay(PollingDelay).ConfigureAwait(false);
@@ -109,20 +112,22 @@ namespace BellaTro.Ribbon.WorkbookAnalysis
             using (var client = new HttpClient())
             {
                 client.DefaultRequestHeaders.Add(@"Authorization", $@"Bearer {_user.Token}");
-                var requestData = GetRequestData(workbook, _path);
-                var url = new UriBuilder(_url)
+                using (var requestData = GetRequestData(workbook, _path))
                 {
-                    Path = @"/api/workbooks"
-                }.ToString();
+                    var url = new UriBuilder(_url)
+                    {
+                        Path = @"/api/workbooks"
+                    }.ToString();
 
-                var responseMessage = await client.PostAsync(url, requestData).ConfigureAwait(false);
-                var responseString = await responseMessage.Content.ReadAsStringAsync().ConfigureAwait(false);
-                var result = JObject.Parse(responseString);
-                var sessionManager = AddinModule.CurrentInstance.SessionManager;
-                var workbookState = sessionManager.GetOrCreateWorkbookState(workbook);
-                // The server-assigned id is what SucceededAsync polls with, so the upload must
-                // finish first.
-                workbookState.Id = result.GetValue("id").ToString();
+                    var responseMessage = await client.PostAsync(url, requestData).ConfigureAwait(false);
+                    var responseString = await responseMessage.Content.ReadAsStringAsync().ConfigureAwait(false);
+                    var result = JObject.Parse(responseString);
+                    var sessionManager = AddinModule.CurrentInstance.SessionManager;
+                    var workbookState = sessionManager.GetOrCreateWorkbookState(workbook);
+                    // The server-assigned id is what SucceededAsync polls with, so the upload must
+                    // finish first.
+                    workbookState.Id = result.GetValue("id").ToString();
+                }
             }
         }
     }

@@ -78,7 +78,7 @@ namespace BellaTro.Server
                     else if (m.Groups[2].Value == "pdf")
                         Download(response, "application/pdf", "\"" + workbook.Title + " report.pdf\"", Reports.Pdf(workbook, request.QueryString["ReportMode"]));
                     else
-                        Download(response, "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", "Risks_" + Regex.Replace(workbook.Title, @"[^\w.-]", "_") + ".xlsx", Reports.RisksWorkbook(workbook));
+                        Download(response, "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", "\"Risks_" + Regex.Replace(workbook.Title, @"[^\w.-]", "_") + ".xlsx\"", Reports.RisksWorkbook(workbook));
                 }
                 else Send(response, 404, "text/plain", Encoding.UTF8.GetBytes("Not found"));
             }

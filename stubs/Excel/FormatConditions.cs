@@ -94,10 +94,6 @@ namespace Microsoft.Office.Interop.Excel
             _sheet.Conditions.Remove(this);
             _sheet.Xl.ConditionalFormats.Remove(c => c == Xl);
         }
-
-        /// <summary>A System.Drawing.Color, or XlColorIndex.xlColorIndexNone for no colour.</summary>
-        internal static XLColor ToXl(object color) =>
-            color is Color c ? XLColor.FromColor(c) : XLColor.NoColor;
     }
 
     public class Interior
@@ -174,7 +170,7 @@ namespace Microsoft.Office.Interop.Excel
             set
             {
                 var border = _condition.Xl.Style.Border;
-                var color = FormatCondition.ToXl(value);
+                var color = XLColor.FromColor((Color)value);
                 switch (_index)
                 {
                     case XlBordersIndex.xlEdgeLeft: border.LeftBorder = XLBorderStyleValues.Thin; border.LeftBorderColor = color; break;

@@ -223,7 +223,7 @@ namespace Microsoft.Office.Interop.Excel
         /// the rest; cells stay selectable.
         /// </summary>
         public void Protect(object Password = null, object DrawingObjects = null, object Contents = null, object Scenarios = null,
-            object UserInterfaceOnly = null, object AllowFormattingCells = null, object AllowFormattingColumns = null,
+            object AllowFormattingCells = null, object AllowFormattingColumns = null,
             object AllowFormattingRows = null, object AllowInsertingColumns = null, object AllowInsertingRows = null,
             object AllowInsertingHyperlinks = null, object AllowDeletingColumns = null, object AllowDeletingRows = null,
             object AllowSorting = null, object AllowFiltering = null, object AllowUsingPivotTables = null)

@@ -168,7 +168,7 @@ namespace BellaTro.Ribbon.Highlighter
             XlColorIndex interiorColorIndex,
             string formula)
         {
-            FormatCondition condition = (FormatCondition)((_Worksheet)sheet).Cells.FormatConditions.Add(
+            FormatCondition condition = (FormatCondition)sheet.Cells.FormatConditions.Add(
                 XlFormatConditionType.xlExpression,
                 XlFormatConditionOperator.xlEqual,
                 formula,
@@ -188,9 +188,9 @@ namespace BellaTro.Ribbon.Highlighter
 
             // Count is read once; iterating backwards keeps the remaining 1-based indexes valid
             // after each Delete.
-            for (int i = ((_Worksheet)sheet).Cells.FormatConditions.Count; i >= 1; i--)
+            for (int i = sheet.Cells.FormatConditions.Count; i >= 1; i--)
             {
-                if (((_Worksheet)sheet).Cells.FormatConditions[i] is FormatCondition fc && conditions.Contains(fc.Formula1))
+                if (sheet.Cells.FormatConditions[i] is FormatCondition fc && conditions.Contains(fc.Formula1))
                 {
                     fc.Delete();
                 }

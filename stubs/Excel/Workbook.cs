@@ -10,18 +10,7 @@ using ClosedXML.Excel;
 
 namespace Microsoft.Office.Interop.Excel
 {
-    public interface _Workbook
-    {
-        Application Application { get; }
-    }
-
-    public interface _Worksheet
-    {
-        Range Cells { get; }
-        Range UsedRange { get; }
-    }
-
-    public class Workbook : _Workbook
+    public class Workbook
     {
         private readonly Dictionary<IXLWorksheet, Worksheet> _sheets = new Dictionary<IXLWorksheet, Worksheet>();
         private Worksheet _activeSheet;
@@ -142,7 +131,7 @@ namespace Microsoft.Office.Interop.Excel
         public IEnumerator GetEnumerator() => _workbook.Xl.Worksheets.Select(_workbook.Sheet).ToList().GetEnumerator();
     }
 
-    public class Worksheet : _Worksheet
+    public class Worksheet
     {
         internal Worksheet(Workbook workbook, IXLWorksheet xl)
         {

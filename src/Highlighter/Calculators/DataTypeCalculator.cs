@@ -71,8 +71,8 @@ namespace BellaTro.Ribbon.Highlighter.Calculators
         /// </summary>
         public void Calculate()
         {
-            var worksheetFunction = ((_Workbook)Workbook).Application.WorksheetFunction;
-            Range cells = ((_Worksheet)Sheet).UsedRange.Cells;
+            var worksheetFunction = Workbook.Application.WorksheetFunction;
+            Range cells = Sheet.UsedRange.Cells;
 
             List<string> formatsNumber = _numberFormats.Values.ToList();
             List<string> formatsText = _textFormats.Values.ToList();

@@ -575,7 +575,7 @@ namespace BellaTro.Ribbon
 
       // Awaiting a completed task with ConfigureAwait(false) does not leave the thread. The toggle
       // is marshalled through the dispatcher regardless.
-      object dummy = await Task.FromResult(new object()).ConfigureAwait(false);
+      await Task.FromResult(new object()).ConfigureAwait(false);
       this.Dispatcher.Invoke(() =>
       {
         if (this.SessionManager.CurrentWorkbook == null) return;

@@ -101,8 +101,7 @@ namespace BellaTro.Ribbon.Reports
         {
             try
             {
-                var result = await CreateInternalAsync().ConfigureAwait(false);
-                return result;
+                return await CreateInternalAsync().ConfigureAwait(false);
             }
             catch (Exception e)
             {
@@ -132,14 +131,12 @@ namespace BellaTro.Ribbon.Reports
                 var response = await client.GetAsync(requestUri).ConfigureAwait(false);
                 if (response.IsSuccessStatusCode)
                 {
-                    var xlsxResult = new XlsxResult
+                    return new XlsxResult
                     {
                         IsSuccess = true,
-                        Content = (await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false)),
-                        FileName = (response.Content.Headers.ContentDisposition.FileName)
+                        Content = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false),
+                        FileName = response.Content.Headers.ContentDisposition.FileName
                     };
-
-                    return xlsxResult;
                 }
                 else
                 {

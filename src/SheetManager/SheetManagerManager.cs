@@ -73,12 +73,11 @@ namespace BellaTro.Ribbon.SheetManager
             {
                 taskPane.Display();
                 taskPane.RefreshView();
-                
-                var currentInstance = AddinModule.CurrentInstance.SheetManagerTaskPane;
+
                 // Finds the table by its designer name, so renaming SheetTable makes this index
                 // throw. A new builder is made on each show, so the rows match the workbook's
                 // current sheets.
-                _tableBuilder = new SheetManagerTableBuilder((System.Windows.Forms.TableLayoutPanel) currentInstance.Controls.Find("SheetTable", true)[0], Workbook);
+                _tableBuilder = new SheetManagerTableBuilder((System.Windows.Forms.TableLayoutPanel) taskPane.Controls.Find("SheetTable", true)[0], Workbook);
                 _tableBuilder.ShowVisibilityPanel();
             }
         }

@@ -32,7 +32,6 @@ namespace BellaTro.Ribbon.SheetManager
         {
             _tableLayoutPanel = tableLayoutPanel;
             _workbook = workbook;
-            _tableLayoutPanel = tableLayoutPanel;
             _listItems = new List<WorksheetListItem>();
             BuildModel();
         }

@@ -33,7 +33,7 @@ namespace BellaTro.Ribbon {
             IsDownloading = true;
             // Waits for the whole download; its error reaches the caller, and the downloader is free again.
             try {
-                Task.Run(() => GeneratePdf(mode)).Wait(60000);
+                Task.Run(() => GeneratePdf(mode)).Wait(Shared.Functions.SessionController.Timeout);
             } finally {
                 IsDownloading = false;
             }

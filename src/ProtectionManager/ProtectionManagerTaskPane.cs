@@ -80,7 +80,7 @@ namespace BellaTro.Ribbon.ProtectionManager
             AdjustArrowPosition(225);
 
             // If the number of worksheets is such that you're on a page that does not exist, move back to 0.
-            if (_sessionManager.CurrentWorkbook.Worksheets.Count < ((_tableBuilder.Page) * 10) + 1)
+            if (_sessionManager.CurrentWorkbook.Worksheets.Count < (_tableBuilder.Page * ProtectionManagerTableBuilder.WORKSHEETS_PER_PAGE) + 1)
             {
                 _tableBuilder.Page = 0;
             }
@@ -293,7 +293,7 @@ namespace BellaTro.Ribbon.ProtectionManager
             var countOfWorksheets = _sessionManager.CurrentWorkbook.Worksheets.Count;
             // Next is available while a later page of ten exists. For example, with 25 sheets the
             // last page is floor(24/10) = 2.
-            var nextButtonCondition = _tableBuilder.Page < Math.Floor((double) (countOfWorksheets - 1) / 10) && countOfWorksheets > 10;
+            var nextButtonCondition = _tableBuilder.Page < Math.Floor((double) (countOfWorksheets - 1) / ProtectionManagerTableBuilder.WORKSHEETS_PER_PAGE) && countOfWorksheets > ProtectionManagerTableBuilder.WORKSHEETS_PER_PAGE;
             var previousButtonCondition = _tableBuilder.Page > 0;
             // With a single page both arrows are hidden; otherwise both stay visible and only
             // their enabled state changes.

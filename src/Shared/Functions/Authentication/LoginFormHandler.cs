@@ -60,7 +60,7 @@ namespace BellaTro.Ribbon.Shared.Functions.Authentication
                     // AggregateException.
                     var responded = new TaskCompletionSource<bool>();
                     var connect = Connect(credentials, responded);
-                    Assert.IsTrue("The login is timed out", Task.WaitAny(new Task[] { connect, responded.Task }, 60000) >= 0);
+                    Assert.IsTrue("The login is timed out", Task.WaitAny(new Task[] { connect, responded.Task }, SessionController.Timeout) >= 0);
                     connect.Wait();
                 }
                 catch (Exception exception) when (exception is ArgumentException || exception is AggregateException)

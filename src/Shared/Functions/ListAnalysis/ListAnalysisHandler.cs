@@ -25,7 +25,7 @@ namespace BellaTro.Ribbon.Shared.Functions.ListAnalysis
             StartService = startService;
             // The constructor blocks for at most 60 seconds; after that it returns with Success
             // still false while the request may keep running in the background.
-            Task.Run(() => GenerateListAnalysis(token, mode, workbookId)).Wait(60000);
+            Task.Run(() => GenerateListAnalysis(token, mode, workbookId)).Wait(SessionController.Timeout);
         }
 
         /// <summary>

@@ -37,13 +37,13 @@ namespace BellaTro.Ribbon.Highlighter
             Range range = null,
             bool stopIfTrue = true)
         {
-            Action<FormatCondition> applyAddin = condition =>
+            Action<FormatCondition> applyFormatting = condition =>
             {
                 condition.Borders.LineStyle = borderLineStyle;
                 condition.Interior.ColorIndex = interiorColorIndex;
             };
 
-            Add(applyAddin, formula, range, stopIfTrue);
+            Add(applyFormatting, formula, range, stopIfTrue);
         }
 
         public void AddBorderFormat(Range range, Color color, string formula, bool leftBorder = false, bool rightBorder = false, bool topBorder = false, bool bottomBorder = false)
@@ -112,23 +112,22 @@ namespace BellaTro.Ribbon.Highlighter
             if (_highlighter.Sheet == null) return false;
 
             Range wholeSheet = _highlighter.Sheet.Cells;
-            FormatConditions uf = wholeSheet.FormatConditions;
+            FormatConditions formatConditions = wholeSheet.FormatConditions;
 
-            var info = HighlighterConfigData.Conditions.Values.ToList();
+            var conditions = HighlighterConfigData.Conditions.Values.ToList();
 
-            if (uf == null)
+            if (formatConditions == null)
             {
                 return false;
             }
 
             // Walk backwards from the last condition so indexes stay valid if the loop is ever
             // changed to delete; FormatConditions is 1-based.
-            for (int i = uf.Count; i >= 1; i--)
+            for (int i = formatConditions.Count; i >= 1; i--)
             {
-                var f = uf[i] as FormatCondition;
                 // Only conditions whose formula equals one of the configured highlighter formulas
                 // count as the tool's own; user formats with other formulas are ignored.
-                if (f is FormatCondition wFormat && info.Contains(wFormat.Formula1))
+                if (formatConditions[i] is FormatCondition fc && conditions.Contains(fc.Formula1))
                     return true; // bellatro designed alert
             }
 
@@ -219,12 +218,11 @@ namespace BellaTro.Ribbon.Highlighter
             // would skip the one after each deleted condition.
             for (int i = fcs.Count; i >= 1; i--)
             {
-                var fc = fcs[i] as FormatCondition;
                 // Matching is by exact Formula1 text, so a user condition with the same formula
                 // text is also removed.
-                if (fc is FormatCondition fwc && conditions.Contains(fwc.Formula1))
+                if (fcs[i] is FormatCondition fc && conditions.Contains(fc.Formula1))
                 {
-                    fwc.Delete();
+                    fc.Delete();
                 }
             }
         }

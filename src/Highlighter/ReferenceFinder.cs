@@ -121,21 +121,20 @@ namespace BellaTro.Ribbon.Highlighter
 
         private bool IsAnyTargetFunction(ParseTreeNode node)
         {
-            var n = node;
             // Built-in, user-defined and reference-returning calls (IF, INDEX, CHOOSE, OFFSET,
             // INDIRECT) all have the shape call, then name, then token; any other shape is not a target.
-            if (ExcelFormulaParser.Type(n) != "FunctionCall" && ExcelFormulaParser.Type(n) != "UDFunctionCall" && ExcelFormulaParser.Type(n) != "ReferenceFunctionCall") return false;
-            if (n.ChildNodes.Count == 0) return false;
+            if (ExcelFormulaParser.Type(node) != "FunctionCall" && ExcelFormulaParser.Type(node) != "UDFunctionCall" && ExcelFormulaParser.Type(node) != "ReferenceFunctionCall") return false;
+            if (node.ChildNodes.Count == 0) return false;
 
-            var m = n.ChildNodes[0];
-            if (ExcelFormulaParser.Type(m) != "FunctionName" && ExcelFormulaParser.Type(m) != "UDFName" && ExcelFormulaParser.Type(m) != "RefFunctionName") return false;
-            if (m.ChildNodes.Count == 0) return false;
+            var nameNode = node.ChildNodes[0];
+            if (ExcelFormulaParser.Type(nameNode) != "FunctionName" && ExcelFormulaParser.Type(nameNode) != "UDFName" && ExcelFormulaParser.Type(nameNode) != "RefFunctionName") return false;
+            if (nameNode.ChildNodes.Count == 0) return false;
 
-            var k = m.ChildNodes[0];
-            if (ExcelFormulaParser.Type(k) != "ExcelFunction" && ExcelFormulaParser.Type(k) != "UDFToken" &&
-                ExcelFormulaParser.Type(k) != "ExcelRefFunctionToken" && ExcelFormulaParser.Type(k) != "ExcelConditionalRefFunctionToken") return false;
+            var tokenNode = nameNode.ChildNodes[0];
+            if (ExcelFormulaParser.Type(tokenNode) != "ExcelFunction" && ExcelFormulaParser.Type(tokenNode) != "UDFToken" &&
+                ExcelFormulaParser.Type(tokenNode) != "ExcelRefFunctionToken" && ExcelFormulaParser.Type(tokenNode) != "ExcelConditionalRefFunctionToken") return false;
 
-            var name = k.Token?.ValueString;
+            var name = tokenNode.Token?.ValueString;
             if (name == null) return false;
 
             foreach (var symbol in _currentOperation.Symbols)

@@ -190,10 +190,9 @@ namespace BellaTro.Ribbon
 
       // DateTime.MinValue is the unset value, so any later timestamp counts as analyzed.
       bool wsAnalyzed = state.LastAnalysis > DateTime.MinValue;
-      // True when no loading indication is running, despite the name. Every server-backed button
-      // below is enabled only while idle, so a second upload or download cannot start during one
-      // in progress.
-      var loadingOrAnalyzing = !this.LoadingIndication.IsLoading();
+      // True when no loading indication is running. Every server-backed button below is enabled
+      // only while idle, so a second upload or download cannot start during one in progress.
+      var notLoading = !this.LoadingIndication.IsLoading();
 
       var unhidden = _unhidingService.IsInUnhiddenState(wb);
 
@@ -210,11 +209,11 @@ namespace BellaTro.Ribbon
       };
       // Result buttons need all three conditions: a logged-in user, an analyzed workbook and no
       // running loading indication.
-      bool enabled = this.UserManager.UserIsLoggedIn && wsAnalyzed && loadingOrAnalyzing;
+      bool enabled = this.UserManager.UserIsLoggedIn && wsAnalyzed && notLoading;
       foreach (var x in buttons)
         x.Enabled = enabled;
 
-      this.AnalyzeNowButton.Enabled = loadingOrAnalyzing;
+      this.AnalyzeNowButton.Enabled = notLoading;
 
       if (wsAnalyzed)
       {
@@ -229,7 +228,7 @@ namespace BellaTro.Ribbon
         this.ReanalyzeToRefresh.Caption = "";
       }
 
-      this.SettingsButton.Enabled = loadingOrAnalyzing;
+      this.SettingsButton.Enabled = notLoading;
       // The dictionary values are anonymous types, so dynamic is needed to read Image and Caption.
       // Key false gives the "Unhide Everything" look and true gives "Rehide", matching what the
       // next click will do.
@@ -503,8 +502,8 @@ namespace BellaTro.Ribbon
         // skipped.
         if (this.SessionManager.CurrentWorksheet == null) return;
         var state = this.SessionManager.GetOrCreateWorksheetState(this.SessionManager.CurrentWorksheet);
-        var task = state.Highlighter;
-        task.Toggle();
+        var highlighter = state.Highlighter;
+        highlighter.Toggle();
       });
     }
 
@@ -580,8 +579,8 @@ namespace BellaTro.Ribbon
       {
         if (this.SessionManager.CurrentWorkbook == null) return;
         var state = this.SessionManager.GetOrCreateWorkbookState(this.SessionManager.CurrentWorkbook);
-        var task = state.SheetManagerManager;
-        task.Toggle();
+        var sheetManager = state.SheetManagerManager;
+        sheetManager.Toggle();
       });
     }
 
@@ -699,16 +698,16 @@ namespace BellaTro.Ribbon
         return;
       }
       var state = this.SessionManager.GetOrCreateWorksheetState(ws);
-      var task = state.Highlighter;
+      var highlighter = state.Highlighter;
 
       // Closing is cancelled while the highlighter is on. HighlighterShouldCloseWorkbook tells the
       // highlighter to close the workbook once it has switched off and refreshed.
-      if (task.FormState.IsEnabled)
+      if (highlighter.FormState.IsEnabled)
       {
         cancel = true;
         this.HighlighterShouldCloseWorkbook = true;
-        task.FormState.IsEnabled = false;
-        task.Refresh();
+        highlighter.FormState.IsEnabled = false;
+        highlighter.Refresh();
       }
       else
       {
@@ -733,16 +732,16 @@ namespace BellaTro.Ribbon
         return;
       }
       var state = this.SessionManager.GetOrCreateWorksheetState(this.SessionManager.CurrentWorksheet);
-      var task = state.Highlighter;
+      var highlighter = state.Highlighter;
       // Saving is deferred the same way as closing. The save is cancelled,
       // HighlighterShouldSaveWorkbook is set, and the highlighter is switched off and refreshed
       // first.
-      if (task.FormState.IsEnabled)
+      if (highlighter.FormState.IsEnabled)
       {
         cancel = true;
         this.HighlighterShouldSaveWorkbook = true;
-        task.FormState.IsEnabled = false;
-        task.Refresh();
+        highlighter.FormState.IsEnabled = false;
+        highlighter.Refresh();
       }
     }
 

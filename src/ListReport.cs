@@ -24,9 +24,9 @@ namespace BellaTro.Ribbon {
                 var response = await client.GetAsync(GetUrl());
                 // An error reply (an expired token, say) throws with its status; it is no report.
                 response.EnsureSuccessStatusCode();
-                var responseString = await response.Content.ReadAsByteArrayAsync();
+                var responseBytes = await response.Content.ReadAsByteArrayAsync();
                 var fileName = System.IO.Path.GetFileName(response.Content.Headers.ContentDisposition.FileName.Trim('"'));
-                var reportPath = IO.SaveBytesToFile(fileName, responseString);
+                var reportPath = IO.SaveBytesToFile(fileName, responseBytes);
                 return reportPath;
             }
         }

@@ -62,9 +62,9 @@ namespace BellaTro.Ribbon {
                     throw new System.ArgumentException("Error: the PDF is not received by the application");
                 }
 
-                var responseString = await response.Content.ReadAsByteArrayAsync();
+                var responseBytes = await response.Content.ReadAsByteArrayAsync();
                 var fileName = System.IO.Path.GetFileName(response.Content.Headers.ContentDisposition.FileName.Trim('"'));
-                var path = IO.SaveBytesToFile(fileName, responseString);
+                var path = IO.SaveBytesToFile(fileName, responseBytes);
 
                 var startService = new StartService();
                 startService.StartProcess(path);

@@ -19,15 +19,15 @@ namespace BellaTro.Ribbon.BrowserWindow
 
         private static string GetTempDir()
         {
-            string yourTempDir;
+            string tempDir;
             do
             {
                 // Repeats until the name does not exist yet. Eight characters come from four
                 // random bytes written as hex.
-                yourTempDir = Path.Combine(Path.GetTempPath(), RandomCharacters());
-            } while (Directory.Exists(yourTempDir));
-            Directory.CreateDirectory(yourTempDir);
-            return yourTempDir;
+                tempDir = Path.Combine(Path.GetTempPath(), RandomCharacters());
+            } while (Directory.Exists(tempDir));
+            Directory.CreateDirectory(tempDir);
+            return tempDir;
         }
 
 

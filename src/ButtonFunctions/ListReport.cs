@@ -33,12 +33,12 @@ namespace BellaTro.Ribbon.ButtonFunctions
                 // An error reply (an expired token, say) throws with its status; it is no report.
                 response.EnsureSuccessStatusCode();
 
-                var responseString = await response.Content
-                                                   .ReadAsByteArrayAsync()
-                                                   .ConfigureAwait(false);
+                var responseBytes = await response.Content
+                                                  .ReadAsByteArrayAsync()
+                                                  .ConfigureAwait(false);
 
                 var fileName = GetFileNamePart(response.Content.Headers.ContentDisposition.FileName);
-				var reportPath = IO.SaveBytesToFile(fileName, responseString);
+				var reportPath = IO.SaveBytesToFile(fileName, responseBytes);
                 return reportPath;
             }
         }

@@ -73,11 +73,11 @@ namespace BellaTro.Ribbon.ButtonFunctions
 					return false;
 				}
 
-				var responseString = await response.Content
-				                                   .ReadAsByteArrayAsync()
-				                                   .ConfigureAwait(false);
+				var responseBytes = await response.Content
+				                                  .ReadAsByteArrayAsync()
+				                                  .ConfigureAwait(false);
 
-				var path = IO.SaveBytesToFile(GetPdfFileName(response.Content.Headers.ContentDisposition.FileName), responseString);
+				var path = IO.SaveBytesToFile(GetPdfFileName(response.Content.Headers.ContentDisposition.FileName), responseBytes);
 
 				System.Diagnostics.Process.Start(path);
 			}

@@ -132,7 +132,7 @@ namespace BellaTro.Ribbon.ProtectionManager
                 }
             }
 
-            private void PasswordProtectectionCheckBox_CheckedChanged(object sender, System.EventArgs e)
+            private void PasswordProtectionCheckBox_CheckedChanged(object sender, System.EventArgs e)
             {
                 try
                 {
@@ -176,12 +176,12 @@ namespace BellaTro.Ribbon.ProtectionManager
             private void DisableEvents()
             {
                 _protectionCheckBox.CheckedChanged -= ProtectionCheckBox_CheckedChanged;
-                _passwordProtectionCheckBox.CheckedChanged -= PasswordProtectectionCheckBox_CheckedChanged;
+                _passwordProtectionCheckBox.CheckedChanged -= PasswordProtectionCheckBox_CheckedChanged;
             }
             private void EnableEvents()
             {
                 _protectionCheckBox.CheckedChanged += ProtectionCheckBox_CheckedChanged;
-                _passwordProtectionCheckBox.CheckedChanged += PasswordProtectectionCheckBox_CheckedChanged;
+                _passwordProtectionCheckBox.CheckedChanged += PasswordProtectionCheckBox_CheckedChanged;
             }
 
             public void Render()

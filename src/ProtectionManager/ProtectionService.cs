@@ -57,7 +57,7 @@ namespace BellaTro.Ribbon.ProtectionManager
             {
                 AddinModule.CurrentInstance.ProtectionManagerIsTemporarilySwitchingForPasswordProtection = true;
                 var currentSheet = AddinModule.CurrentInstance.SessionManager.CurrentWorksheet;
-                var tmp = sheet.Visible;
+                var visibility = sheet.Visible;
                 try
                 {
                     sheet.Visible = XlSheetVisibility.xlSheetVisible;
@@ -72,7 +72,7 @@ namespace BellaTro.Ribbon.ProtectionManager
                 {
                     currentSheet.Activate();
                     AddinModule.CurrentInstance.ProtectionManagerIsTemporarilySwitchingForPasswordProtection = false;
-                    sheet.Visible = tmp;
+                    sheet.Visible = visibility;
                 }
             }
             else sheet.Protect(Password: password);
@@ -180,7 +180,7 @@ namespace BellaTro.Ribbon.ProtectionManager
                 Range first = null;
                 // An empty search text with format matching on finds any cell whose format matches
                 // FindFormat, here unlocked.
-                var foundLockedCell =
+                var foundUnlockedCell =
                     usedRange.Find(
                         "",
                         Type.Missing,
@@ -191,19 +191,19 @@ namespace BellaTro.Ribbon.ProtectionManager
                         Type.Missing,
                         Type.Missing,
                         true);
-                if (foundLockedCell == null)
+                if (foundUnlockedCell == null)
                 {
                     return result;
                 }
-                first = foundLockedCell;
+                first = foundUnlockedCell;
                 // Find wraps around, so the loop ends when it returns to the first address.
                 // Example: unlocked B2 and C5 give B2, C5, then B2 again, which stops the loop.
                 do
                 {
-                    result.Add(foundLockedCell);
-                    foundLockedCell = usedRange.Find("", foundLockedCell, Type.Missing, Type.Missing, Type.Missing,
+                    result.Add(foundUnlockedCell);
+                    foundUnlockedCell = usedRange.Find("", foundUnlockedCell, Type.Missing, Type.Missing, Type.Missing,
                         XlSearchDirection.xlNext, Type.Missing, Type.Missing, true);
-                } while (foundLockedCell != null && foundLockedCell.Address[Type.Missing, Type.Missing, XlReferenceStyle.xlA1, Type.Missing, Type.Missing] != first.Address[Type.Missing, Type.Missing, XlReferenceStyle.xlA1, Type.Missing, Type.Missing]);
+                } while (foundUnlockedCell != null && foundUnlockedCell.Address[Type.Missing, Type.Missing, XlReferenceStyle.xlA1, Type.Missing, Type.Missing] != first.Address[Type.Missing, Type.Missing, XlReferenceStyle.xlA1, Type.Missing, Type.Missing]);
 
                 return result;
             }

@@ -84,7 +84,7 @@ namespace BellaTro.Ribbon.Reports
             File.WriteAllBytes(pathToDownload, response.Content);
             if (File.Exists(pathToDownload))
             {
-                // Open the downloaded file with thw default application
+                // Open the downloaded file with the default application
                 System.Diagnostics.Process.Start(pathToDownload);
             }
 

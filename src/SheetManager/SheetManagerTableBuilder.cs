@@ -197,11 +197,11 @@ namespace BellaTro.Ribbon.SheetManager
                 {
                     Text = _sheet.Name
                 };
-                _label.Click += TableLayoutPanel_Click;
+                _label.Click += Row_Click;
                 _tableLayoutPanel.Controls.Add(_label);
                 _tableLayoutPanel.Controls.Add(_visibilityPanel);
                 // The row's own panel, not the shared table, so a click activates this sheet only.
-                _visibilityPanel.Click += TableLayoutPanel_Click;
+                _visibilityPanel.Click += Row_Click;
                 UpdateVisibilityControlsState();
             }
 
@@ -287,7 +287,7 @@ namespace BellaTro.Ribbon.SheetManager
             /// </summary>
             /// <param name="sender"></param>
             /// <param name="e"></param>
-            private void TableLayoutPanel_Click(object sender, EventArgs e)
+            private void Row_Click(object sender, EventArgs e)
             {
                 // Excel refuses to activate a hidden sheet.
                 if (_sheet.Visible != XlSheetVisibility.xlSheetVisible) return;

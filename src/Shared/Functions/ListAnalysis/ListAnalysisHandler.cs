@@ -80,10 +80,10 @@ namespace BellaTro.Ribbon.Shared.Functions.ListAnalysis
                     if (!Regex.Match(contentType, "application[/\\\\]vnd.openxmlformats-officedocument.spreadsheetml.sheet$").Success) // Validate whether answer can be opened with Excel
                         throw new ArgumentException("Error: the Excel file is not received by the application", $"The received answer is of the type {contentType}");
 
-                    byte[] responseString = await response.Content.ReadAsByteArrayAsync();
+                    byte[] responseBytes = await response.Content.ReadAsByteArrayAsync();
                     // When the server sends no Content-Disposition header, this line throws before
                     // the file name is used.
-                    string path = IO.SaveBytesToFile(GetExportFileName(response.Content.Headers.ContentDisposition.FileName), responseString);
+                    string path = IO.SaveBytesToFile(GetExportFileName(response.Content.Headers.ContentDisposition.FileName), responseBytes);
                     Assert.IsTrue("Error: the Excel file is not saved", File.Exists(path));
 
                     // The file is not opened here; the action is stored so the UI side can start
